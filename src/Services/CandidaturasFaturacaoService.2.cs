@@ -1,5 +1,5 @@
 using InovarDal;
-using InovarDal.IdentDataConnection;
+using static InovarDal.IdentDataConnection;
 using InovarDal.IdentOrmModel;
 using ServiceStack.OrmLite;
 using galnevex.Services.Candidaturas.Entities;

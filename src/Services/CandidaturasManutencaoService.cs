@@ -11,7 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using InovarServices;
-using InovarDal.IdentDataConnection;
+using static InovarDal.IdentDataConnection;
 using ServiceStack.OrmLite;
 using InovarServices.EnsinoBasico;
 using galnevex.Services.Candidaturas.Enums;

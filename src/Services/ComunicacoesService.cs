@@ -9,7 +9,7 @@
 using galnevex.Services.Candidaturas.Models;
 using galnevex.Services.Models;
 using galnevex.Services.Responses;
-using InovarDal.IdentDataConnection;
+using static InovarDal.IdentDataConnection;
 using InovarDal.IdentOrmModel;
 using ServiceStack.OrmLite;
 using System;

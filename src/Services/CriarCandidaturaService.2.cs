@@ -4,7 +4,7 @@ using galnevex.Services.Candidaturas.Helpers;
 using galnevex.Services.Candidaturas.Models;
 using InovarDal;
 using InovarDal.DALMISI;
-using InovarDal.IdentDataConnection;
+using static InovarDal.IdentDataConnection;
 using InovarDal.IdentOrmModel;
 using InovarDal.QuestionariosCommonObjects;
 using InovarMais.Core.Extensions;

@@ -5,7 +5,7 @@ using InovarMais.Core.Shared;
 using InovarServices;
 using galnevex.Services.Candidaturas.Enums;
 using galnevex.Services.Candidaturas.Helpers;
-using galnevex.Services.Candidaturas.Interfaces.Services;
+using galnevex.Services.Candidaturas.Services.Faturacao;
 using galnevex.Services.Candidaturas.Models;
 using galnevex.Services.Responses;
 using ServiceStack.OrmLite;

@@ -1,6 +1,6 @@
 using InovarDal;
 using galnevex.Services.Candidaturas.Enums;
-using galnevex.Services.Candidaturas.Interfaces.Services;
+using galnevex.Services.Candidaturas.Services.Faturacao;
 using galnevex.Services.Candidaturas.Models;
 using galnevex.Services.Responses;
 using System;

@@ -6,7 +6,7 @@ namespace galnevex.Services.Candidaturas.Services.Faturacao
 {
     public class FaturacaoProviderInovar : IFaturacaoProvider
     {
-        public byte[] GetDocumento(string idDocumento)
+        public byte[] GetDocumento(long idDocumento)
         {
             return new InovarServices.GLOBAL_.FaturacaoService().GetDocumento(idDocumento);
         }

@@ -1,4 +1,4 @@
-using galnevex.Services.Candidaturas.Interfaces.Services;
+using galnevex.Services.Candidaturas.Services.Faturacao;
 using galnevex.Services.Responses;
 using InovarServices.API.SIGEWeb.Models;
 

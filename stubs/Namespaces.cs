@@ -1,0 +1,36 @@
+
+namespace InovarDal.IdentOrmModel { class _n { } public class Candidatura { } public class CandidaturaResposta { } public class CandidaturasComunicacaoTemplate { } public class NaturalidadeResidencia { } public class CandidaturasConfigFormulario { } public class CandidaturaFormulario { } public class NaturalidadeResidenciaComCodigos { } public class NaturalidadeResidenciaCods { } public class CandidaturasSubEstadoConfig { } }
+namespace InovarDal.QuestionariosCommonObjects { class _n { } public class QPergunta { } public class QRespostaFile { } public class QQuestionario { } public class QRespostaSimples { } public class QTipoDeResposta { } }
+namespace InovarDal.DALMISI { class _n { } }
+namespace InovarDal.IdentModel { class _n { } }
+namespace InovarDal.DALIDENT { class _n { } }
+namespace ServiceStack.OrmLite { class _n { } }
+namespace ServiceStack.OrmLite.Dapper { class _n { } }
+namespace InovarServices { class _n { } }
+namespace InovarServices.EnsinoBasico { class _n { } public class DTOAlunoIdentSimples { } }
+namespace InovarServices.EnsinoBasico.Dto { class _n { } }
+namespace InovarServices.GLOBAL_ { public class UtilService { } }
+namespace InovarServices.GLOBAL_.Dto { class _n { } }
+namespace InovarServices.DALDTOs { public class DTOAnexoEmail { } }
+namespace InovarServices.Extensions { class _n { } }
+namespace InovarServices.API.SIGEWeb.Models { class _n { } public class ApiRefMBResposta { } public class ApiFaturarResposta { } public class ApiFaturarDados { } }
+namespace InovarServices.API.SIGEWeb.Services { class _n { } }
+namespace InovarServices.API.SIGEWeb.Client { class _n { } }
+namespace InovarMais.Core { class _n { } }
+namespace InovarMais.Core.Extensions { class _n { } }
+namespace InovarMais.Core.Extensions.Collections { class _n { } }
+namespace InovarMais.Core.Extensions.Data { class _n { } }
+namespace InovarMais.Core.Extensions.Standard { class _n { } }
+namespace InovarMais.Core.Shared { class _n { } }
+namespace InovarProfissionalDAL.Objects { class _n { } }
+namespace InovarProfissionalDAL.JsonClasses { class _n { } }
+namespace InovarProfissionalDAL.DAL { class _n { } }
+namespace Relatorios.Alunos { class _n { } }
+namespace ExcelManager { class _n { } }
+namespace SubSonic { class _n { } }
+namespace galnevex.ExcelManager { public class PrettyXLSX { public class Cell {} } public enum HorizontalAlignment { Left, Center } }
+namespace galnevex.Services.Helpers { class _n { } }
+namespace galnevex.Services.Extensions { class _n { } }
+namespace galnevex.Services.Candidaturas.Services.Bases { class _n { } }
+namespace galnevex.Services.Candidaturas.Models.Querys.Response { class _n { } }
+namespace galnevex.Services.Candidaturas.Ident2Dal.Models { class _n { } }
