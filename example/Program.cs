@@ -1,5 +1,27 @@
-// The library's one short example: builds an e-mail text from a template with the library's helpers.
+// The library's one short example: creates a fresh SQLite database from src/Schema.sql (the file
+// named by CANDIDATURAS_DB, by default candidaturas.db in the working folder) and runs the jobs.
+using galnevex.Services.Candidaturas.Enums;
 using galnevex.Services.Candidaturas.Helpers;
+using galnevex.Services.Candidaturas.Services;
+using InovarDal;
+using InovarDal.IdentOrmModel;
+using ServiceStack.OrmLite;
+
+var file = Environment.GetEnvironmentVariable("CANDIDATURAS_DB") ?? "candidaturas.db";
+if (!file.Contains("=") && File.Exists(file)) File.Delete(file);
+using (var db = IdentDataConnection.DBFactory.OpenDbConnection())
+{
+    db.ExecuteSql(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Schema.sql")));
+    foreach (var (id, nome) in new[] { (1, "1.º ano"), (5, "5.º ano"), (7, "7.º ano") })
+        db.ExecuteSql("insert into AnoEscolar (Id, Nome) values (@id, @nome)", new { id, nome });
+    Console.WriteLine("Database created: " + file);
+
+    foreach (var (ano, estado) in new[] { (5, EstadoCandidaturaEnum.Admitido), (5, EstadoCandidaturaEnum.PreInscrito), (7, EstadoCandidaturaEnum.Desistiu) })
+        db.Save(new Candidatura { Nome = "Aluno " + ano, Data = DateTime.Today, AnoLetivoDestino = 2027, AnoEscolarDestino = ano, Estado = (int)estado }, "example");
+}
+
+foreach (var l in CandidaturasAnaliseService.GetGeral(null, 2027))
+    Console.WriteLine($"Analysis: {l.AnoEscolarDestinoDescricao} {l.AnoLetivoDestino}: total {l.Total}, admitted {l.Admitidos}, withdrawn {l.Desistencias}, not admitted {l.NaoAdmitidos}");
 
 var texto = TemplateFormatter.Format("Caro(a) ##NOME##, a referência MB ##REFMB## é para ##ANOLETIVO_DESTINO##.",
     "123 456 789", "Ana Silva", "2027/2028");

@@ -1,5 +1,4 @@
 
-namespace InovarDal.IdentOrmModel { class _n { } public class Candidatura { } public class CandidaturaResposta { } public class CandidaturasComunicacaoTemplate { } public class NaturalidadeResidencia { } public class CandidaturasConfigFormulario { } public class CandidaturaFormulario { } public class NaturalidadeResidenciaComCodigos { } public class NaturalidadeResidenciaCods { } public class CandidaturasSubEstadoConfig { } }
 namespace InovarDal.QuestionariosCommonObjects { class _n { } public class QPergunta { } public class QRespostaFile { } public class QQuestionario { } public class QRespostaSimples { } public class QTipoDeResposta { } }
 namespace InovarDal.DALMISI { class _n { } }
 namespace InovarDal.IdentModel { class _n { } }

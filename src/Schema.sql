@@ -1,0 +1,121 @@
+-- Application tables (SQLite). One table per class of InovarDal.IdentOrmModel, plus the settings.
+CREATE TABLE candidatura (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    NumeroDeInscricao INTEGER NOT NULL DEFAULT 0,
+    Data TEXT NOT NULL,
+    AnoLetivo INTEGER NOT NULL DEFAULT 0,
+    AnoLetivoDestino INTEGER NOT NULL DEFAULT 0,
+    AnoEscolarDestino INTEGER NOT NULL DEFAULT 0,
+    Estado INTEGER NOT NULL DEFAULT 0,
+    DataAlteracaoEstado TEXT,
+    IdSubEstado INTEGER,
+    DataAlteracaoSubEstado TEXT,
+    Nome TEXT,
+    DataNascimento TEXT,
+    Nif TEXT,
+    NomeEE TEXT,
+    NifEE TEXT,
+    EmailComunicacoes TEXT,
+    NaIdentificacao INTEGER NOT NULL DEFAULT 0,
+    Nota TEXT,
+    Validada INTEGER NOT NULL DEFAULT 0,
+    Pontuacao REAL,
+    Observacoes TEXT,
+    ObservacoesGestao TEXT,
+    CreatedBy TEXT, CreatedOn TEXT, ModifiedBy TEXT, ModifiedOn TEXT
+);
+
+CREATE TABLE CandidaturaResposta (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id),
+    IdFormulario INTEGER NOT NULL DEFAULT 0,
+    IdPergunta TEXT NOT NULL,
+    Resposta TEXT,
+    Pontuacao REAL,
+    PontuacaoValidada INTEGER NOT NULL DEFAULT 0,
+    CreatedBy TEXT, CreatedOn TEXT, ModifiedBy TEXT, ModifiedOn TEXT
+);
+
+CREATE TABLE CandidaturaFormulario (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id),
+    IdFormulario INTEGER NOT NULL,
+    TipoFormulario INTEGER NOT NULL DEFAULT 0,
+    Data TEXT NOT NULL
+);
+
+CREATE TABLE CandidaturasComunicacao (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id),
+    IdFormulario INTEGER,
+    Assunto TEXT,
+    DataEnvio TEXT NOT NULL,
+    Estado INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE CandidaturasComunicacaoTemplate (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Nome TEXT,
+    Assunto TEXT,
+    Texto TEXT,
+    Tipo INTEGER NOT NULL DEFAULT 0,
+    Oficial INTEGER NOT NULL DEFAULT 0,
+    IdFormulario INTEGER,
+    AnoLetivo INTEGER
+);
+
+CREATE TABLE CandidaturasConfigFormulario (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Titulo TEXT,
+    AnoLetivo INTEGER NOT NULL DEFAULT 0,
+    Tipo INTEGER NOT NULL DEFAULT 0,
+    SubTipo INTEGER NOT NULL DEFAULT 0,
+    IdSubEstado INTEGER,
+    Json TEXT
+);
+
+CREATE TABLE CandidaturasSubEstadoConfig (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Nome TEXT NOT NULL,
+    Estado INTEGER NOT NULL,
+    Ativo INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE CandidaturasHistorico (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id),
+    Data TEXT NOT NULL,
+    AnoLetivoDestino INTEGER NOT NULL DEFAULT 0,
+    AnoEscolarDestino INTEGER NOT NULL DEFAULT 0,
+    Estado INTEGER NOT NULL,
+    CreatedBy TEXT, CreatedOn TEXT, ModifiedBy TEXT, ModifiedOn TEXT
+);
+
+CREATE TABLE CandidaturasPagamento (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id),
+    Data TEXT NOT NULL,
+    Valor NUMERIC NOT NULL DEFAULT 0,
+    Tipo INTEGER NOT NULL DEFAULT 0,
+    IdDocumento INTEGER NOT NULL DEFAULT 0,
+    CreatedBy TEXT, CreatedOn TEXT, ModifiedBy TEXT, ModifiedOn TEXT
+);
+
+-- Settings: one row. The list and e-mail account columns hold JSON.
+CREATE TABLE CandidaturasConfig (
+    ValorPreInscricao NUMERIC NOT NULL DEFAULT 0,
+    PrazoDiasPagamento INTEGER NOT NULL DEFAULT 5,
+    PrazoDiasResponder INTEGER NOT NULL DEFAULT 0,
+    TotalAnosLetivos INTEGER NOT NULL DEFAULT 0,
+    AdmissaoMesDia TEXT,
+    IdsAnosEscolares TEXT,
+    ContaEmail TEXT,
+    ModoAvancado INTEGER NOT NULL DEFAULT 0,
+    FilhoFuncionarioNaoPaga INTEGER NOT NULL DEFAULT 0
+);
+
+-- The school's year levels.
+CREATE TABLE AnoEscolar (
+    Id INTEGER PRIMARY KEY,
+    Nome TEXT NOT NULL
+);
