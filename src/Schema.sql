@@ -119,3 +119,21 @@ CREATE TABLE AnoEscolar (
     Id INTEGER PRIMARY KEY,
     Nome TEXT NOT NULL
 );
+
+-- National reference tables: postal codes, districts, municipalities, parishes and the lists that
+-- the forms offer (nationality, schooling, employment, profession, kinship).
+CREATE TABLE T_Codigos_Postais (Id INTEGER PRIMARY KEY AUTOINCREMENT, Codigo TEXT NOT NULL);
+CREATE TABLE Distritos_Misi (Pk_DistritosMISI INTEGER PRIMARY KEY AUTOINCREMENT, CodDist TEXT, Distrito TEXT NOT NULL);
+CREATE TABLE Concelhos_Misi (Pk_ConcelhosMISI INTEGER PRIMARY KEY AUTOINCREMENT, CodConc TEXT, Concelho TEXT NOT NULL);
+CREATE TABLE Freguesias_Misi (
+    Pk_FreguesiasMISI INTEGER PRIMARY KEY AUTOINCREMENT,
+    Fk_ConcelhosMISI INTEGER REFERENCES Concelhos_Misi(Pk_ConcelhosMISI),
+    CodFreg TEXT,
+    Freguesia TEXT NOT NULL,
+    Observacoes TEXT NOT NULL DEFAULT ''
+);
+CREATE TABLE Nacionalidade_Misi (Pk_NacionalidadeMISI INTEGER PRIMARY KEY AUTOINCREMENT, Nacionalidade TEXT NOT NULL);
+CREATE TABLE FormacaoAcademica_Misi (Pk_FormacaoAcademicaMISI INTEGER PRIMARY KEY AUTOINCREMENT, FormacaoAcademica TEXT NOT NULL);
+CREATE TABLE SituacaoEmprego_Misi (Pk_SituacaoEmpregoMISI INTEGER PRIMARY KEY AUTOINCREMENT, SituacaoEmp TEXT NOT NULL);
+CREATE TABLE Profissao_Misi (Pk_ProfissaoMISI INTEGER PRIMARY KEY AUTOINCREMENT, Profissao TEXT NOT NULL);
+CREATE TABLE Parentesco_Misi (Pk_ParentescoMISI INTEGER PRIMARY KEY AUTOINCREMENT, Parentesco TEXT NOT NULL);

@@ -1,6 +1,4 @@
 
-namespace InovarDal.QuestionariosCommonObjects { class _n { } public class QPergunta { } public class QRespostaFile { } public class QQuestionario { } public class QRespostaSimples { } public class QTipoDeResposta { } }
-namespace InovarDal.DALMISI { class _n { } }
 namespace InovarDal.IdentModel { class _n { } }
 namespace InovarDal.DALIDENT { class _n { } }
 namespace ServiceStack.OrmLite { class _n { } }
@@ -8,17 +6,12 @@ namespace ServiceStack.OrmLite.Dapper { class _n { } }
 namespace InovarServices { class _n { } }
 namespace InovarServices.EnsinoBasico { class _n { } public class DTOAlunoIdentSimples { } }
 namespace InovarServices.EnsinoBasico.Dto { class _n { } }
-namespace InovarServices.GLOBAL_ { public class UtilService { } }
-namespace InovarServices.GLOBAL_.Dto { class _n { } }
 namespace InovarServices.DALDTOs { public class DTOAnexoEmail { } }
 namespace InovarServices.Extensions { class _n { } }
 namespace InovarServices.API.SIGEWeb.Models { class _n { } public class ApiRefMBResposta { } public class ApiFaturarResposta { } public class ApiFaturarDados { } }
 namespace InovarServices.API.SIGEWeb.Services { class _n { } }
 namespace InovarServices.API.SIGEWeb.Client { class _n { } }
 namespace InovarMais.Core { class _n { } }
-namespace InovarMais.Core.Extensions { class _n { } }
-namespace InovarMais.Core.Extensions.Collections { class _n { } }
-namespace InovarMais.Core.Extensions.Data { class _n { } }
 namespace InovarMais.Core.Extensions.Standard { class _n { } }
 namespace InovarMais.Core.Shared { class _n { } }
 namespace InovarProfissionalDAL.Objects { class _n { } }
@@ -26,7 +19,6 @@ namespace InovarProfissionalDAL.JsonClasses { class _n { } }
 namespace InovarProfissionalDAL.DAL { class _n { } }
 namespace Relatorios.Alunos { class _n { } }
 namespace ExcelManager { class _n { } }
-namespace SubSonic { class _n { } }
 namespace galnevex.ExcelManager { public class PrettyXLSX { public class Cell {} } public enum HorizontalAlignment { Left, Center } }
 namespace galnevex.Services.Helpers { class _n { } }
 namespace galnevex.Services.Extensions { class _n { } }

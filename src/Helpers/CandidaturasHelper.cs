@@ -19,6 +19,11 @@ namespace galnevex.Services.Candidaturas.Helpers
 {
     public class CandidaturasHelper
     {
+        /// <summary>
+        /// The message returned when a service call fails on an unexpected error.
+        /// </summary>
+        public const string ErroGuardar = "Ocorreu um erro. Tente novamente mais tarde.";
+
         public static string GetDescricaoEstado(int est) 
         {
             return GetDescricaoEstado((Enums.EstadoCandidaturaEnum)est);

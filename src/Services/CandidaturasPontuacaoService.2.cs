@@ -69,7 +69,7 @@ namespace galnevex.Services.Candidaturas.Services
             }
             catch
             {
-                return Result<List<CandidaturaModel>>.FromError(CandidaturasService.DefaultErrorMessage);
+                return Result<List<CandidaturaModel>>.FromError(Helpers.CandidaturasHelper.ErroGuardar);
             }
         }
 

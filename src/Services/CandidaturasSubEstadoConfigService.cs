@@ -43,7 +43,7 @@ namespace galnevex.Services.Candidaturas.Services
             }
             catch
             {
-                return Result<List<SubEstadoConfig>>.FromError(CandidaturasService.DefaultErrorMessage);
+                return Result<List<SubEstadoConfig>>.FromError(Helpers.CandidaturasHelper.ErroGuardar);
             }
         }
 
@@ -65,7 +65,7 @@ namespace galnevex.Services.Candidaturas.Services
             }
             catch
             {
-                return Result<List<SubEstadoConfig>>.FromError(CandidaturasService.DefaultErrorMessage);
+                return Result<List<SubEstadoConfig>>.FromError(Helpers.CandidaturasHelper.ErroGuardar);
             }
         }
 
@@ -106,7 +106,7 @@ namespace galnevex.Services.Candidaturas.Services
             }
             catch
             {
-                return Result.FromError(CandidaturasService.DefaultErrorMessage);
+                return Result.FromError(Helpers.CandidaturasHelper.ErroGuardar);
             }
         }
 
@@ -130,7 +130,7 @@ namespace galnevex.Services.Candidaturas.Services
             }
             catch
             {
-                return Result<SubEstadoUso>.FromError(CandidaturasService.DefaultErrorMessage);
+                return Result<SubEstadoUso>.FromError(Helpers.CandidaturasHelper.ErroGuardar);
             }
         }
 
@@ -160,7 +160,7 @@ namespace galnevex.Services.Candidaturas.Services
             }
             catch
             {
-                return Result.FromError(CandidaturasService.DefaultErrorMessage);
+                return Result.FromError(Helpers.CandidaturasHelper.ErroGuardar);
             }
         }
 

@@ -1,0 +1,55 @@
+// Stand-in for the maker's InovarMais.Core extension methods that the library calls.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+
+namespace InovarMais.Core.Extensions
+{
+    public static class EnumExtensions
+    {
+        /// <summary>The value's [Description], or its name when it has none.</summary>
+        public static string GetDescription(this Enum value)
+        {
+            var field = value.GetType().GetField(value.ToString());
+            var attr = field == null ? null : (DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute));
+            return attr?.Description ?? value.ToString();
+        }
+    }
+}
+
+namespace InovarMais.Core.Extensions.Collections
+{
+    public static class DictionaryExtensions
+    {
+        /// <summary>The value under the key, or the default when the key is null or absent.</summary>
+        public static TValue Try<TKey, TValue>(this IDictionary<TKey, TValue> dic, TKey key, TValue defaultValue = default(TValue))
+        {
+            TValue value;
+            return key != null && dic.TryGetValue(key, out value) ? value : defaultValue;
+        }
+    }
+}
+
+namespace InovarMais.Core.Extensions.Data
+{
+    public static class DataTables
+    {
+        /// <summary>The distinct non-null values of a column, as text, in the order they come.</summary>
+        public static List<string> Distinct(DataTable dt, string column)
+            => dt.Rows.Cast<DataRow>().Where(r => r[column] != DBNull.Value).Select(r => Convert.ToString(r[column])).Distinct().ToList();
+    }
+
+    public static class DataRowExtensions
+    {
+        public static string Try(this DataRow row, string column) => row.Try(column, (string)null);
+
+        /// <summary>The column's value converted to T, or the default when the column is absent or null.</summary>
+        public static T Try<T>(this DataRow row, string column, T defaultValue)
+        {
+            if (!row.Table.Columns.Contains(column) || row[column] == DBNull.Value) return defaultValue;
+            return (T)Convert.ChangeType(row[column], Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
+        }
+    }
+}

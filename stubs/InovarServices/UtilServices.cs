@@ -1,0 +1,48 @@
+// Stand-in for the maker's InovarServices utility services (EnsinoBasico.UtilService and
+// GLOBAL_.UtilService) and the identity document types: the members that the library calls.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Dapper;
+using InovarDal;
+
+namespace InovarServices.EnsinoBasico
+{
+    public class UtilService
+    {
+        /// <summary>The audit text "user (ip)", cut to max characters.</summary>
+        public static string BuildBySubSonic(string user, string ip, int max)
+        {
+            var s = string.IsNullOrWhiteSpace(ip) ? (user ?? "") : (user ?? "") + " (" + ip + ")";
+            return s.Length > max ? s.Substring(0, max) : s;
+        }
+    }
+}
+
+namespace InovarServices.GLOBAL_
+{
+    public class UtilService
+    {
+        /// <summary>The parishes of one municipality: id to name.</summary>
+        public Dictionary<string, string> Get_Freguesias(string idConcelho)
+        {
+            using (var db = IdentDataConnection.DBFactory.OpenDbConnection())
+                return db.Query("SELECT Pk_FreguesiasMISI, Freguesia FROM Freguesias_Misi WHERE Fk_ConcelhosMISI = @id ORDER BY Freguesia", new { id = idConcelho })
+                    .Cast<IDictionary<string, object>>()
+                    .ToDictionary(r => Convert.ToString(r["Pk_FreguesiasMISI"]), r => Convert.ToString(r["Freguesia"]));
+        }
+    }
+}
+
+namespace InovarServices.GLOBAL_.Dto
+{
+    public enum TipoIdentificacaoEnum
+    {
+        [Description("Bilhete de Identidade")] BilheteIdentidade = 1,
+        [Description("Cartão de Cidadão")] CartaoCidadao = 2,
+        [Description("Passaporte")] Passaporte = 3,
+        [Description("Autorização de Residência")] AutorizacaoResidencia = 4,
+        [Description("Outro")] Outro = 5
+    }
+}
