@@ -166,10 +166,10 @@ namespace galnevex.Services.Candidaturas.Helpers
         }
 
         /// <summary>
-        /// An empty string lists every parish not marked "Extinta". A null concelho skips this
-        /// branch and searches by name.
+        /// An empty string, the default, lists every parish not marked "Extinta". A null concelho
+        /// skips this branch and searches by name.
         /// </summary>
-        public static  List<string> GetFregesias(string concelho)
+        public static  List<string> GetFregesias(string concelho = "")
         {
             if (concelho == "")
                 return DataTables.Distinct(DB.Select(Freguesias_Misi.Columns.Freguesia).From(Freguesias_Misi.Schema).Where(Freguesias_Misi.Columns.Observacoes)

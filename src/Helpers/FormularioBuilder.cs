@@ -484,6 +484,32 @@ namespace galnevex.Services.Candidaturas.Helpers
         }
 
         /// <summary>
+        /// Gives the text answers that have no maximum length one: 255 characters for one-line
+        /// answers, 4000 for long ones. A length already set is kept.
+        /// </summary>
+        internal static void SetMaxLength(List<QPergunta> perguntas)
+        {
+            foreach (QPergunta p in perguntas.Where(x => x.MaxLength == null))
+            {
+                switch (p.TipoDeResposta)
+                {
+                    case QTipoDeResposta.Texto:
+                    case QTipoDeResposta.Text:
+                    case QTipoDeResposta.ShortText:
+                    case QTipoDeResposta.Localidade:
+                    case QTipoDeResposta.Telefone:
+                        p.MaxLength = 255;
+                        break;
+                    case QTipoDeResposta.TextoRespostaLonga:
+                    case QTipoDeResposta.TxtMultiLine:
+                    case QTipoDeResposta.Multilinha:
+                        p.MaxLength = 4000;
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
         /// Builds a question that is active by default. Empty dependency strings mean the question
         /// depends on no other question.
         /// </summary>

@@ -28,7 +28,7 @@ namespace InovarDal.QuestionariosCommonObjects
         public double? Pontuacao { get; set; }
 
         /// <summary>One option per text, its value the text itself.</summary>
-        public static List<QOpcaoResposta> GetOpcoesFromTexto(List<string> textos)
+        public static List<QOpcaoResposta> GetOpcoesFromTexto(IEnumerable<string> textos)
             => textos.Select(t => new QOpcaoResposta { Texto = t, Valor = t }).ToList();
     }
 
@@ -62,9 +62,15 @@ namespace InovarDal.QuestionariosCommonObjects
 
     public class QQuestionario
     {
+        public string ID { get; set; }
+        public string Titulo { get; set; }
+        public DateTime DataCriacao { get; set; }
         public List<QSeccao> Seccoes { get; set; } = new List<QSeccao>();
 
         public QSeccao GetSeccao(string nome) => Seccoes.FirstOrDefault(s => s.Nome == nome);
+
+        /// <summary>Every question of every section, in section order; the questions themselves, not copies.</summary>
+        public List<QPergunta> GetPerguntas() => Seccoes.SelectMany(s => s.Perguntas).ToList();
     }
 
     public class QRespostaSimples

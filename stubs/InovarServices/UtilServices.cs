@@ -7,8 +7,31 @@ using System.Linq;
 using Dapper;
 using InovarDal;
 
+namespace InovarServices
+{
+    public static class StringExtensions
+    {
+        /// <summary>Substring that stops at the end of the text instead of throwing; null gives "".</summary>
+        public static string SafeSubstring(this string s, int start, int length)
+        {
+            if (string.IsNullOrEmpty(s) || start >= s.Length) return "";
+            return s.Substring(start, Math.Min(length, s.Length - start));
+        }
+    }
+}
+
 namespace InovarServices.EnsinoBasico
 {
+    public class AnoLectivoService
+    {
+        /// <summary>
+        /// The starting calendar year of the school year running today (a school year starts on
+        /// 1 September). The maker's version reads it per school; the argument is that school.
+        /// </summary>
+        public int GetAnoLectivoActivo(int idEscola = 1)
+            => DateTime.Today.Month >= 9 ? DateTime.Today.Year : DateTime.Today.Year - 1;
+    }
+
     public class UtilService
     {
         /// <summary>The audit text "user (ip)", cut to max characters.</summary>
