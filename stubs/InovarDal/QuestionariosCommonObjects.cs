@@ -126,8 +126,6 @@ namespace InovarDal.QuestionariosCommonObjects
         public string CodDistrito { get; set; }
         public string CodConcelho { get; set; }
         public string CodFreguesia { get; set; }
-
-        public static string Serialize(NaturalidadeResidenciaComCodigos n) => JsonConvert.SerializeObject(n);
     }
 
     /// <summary>The answer as codes only.</summary>
