@@ -8,7 +8,7 @@ namespace InovarServices.EnsinoBasico { class _n { } public class DTOAlunoIdentS
 namespace InovarServices.EnsinoBasico.Dto { class _n { } }
 namespace InovarServices.DALDTOs { public class DTOAnexoEmail { } }
 namespace InovarServices.Extensions { class _n { } }
-namespace InovarServices.API.SIGEWeb.Models { class _n { } public class ApiRefMBResposta { } public class ApiFaturarResposta { } public class ApiFaturarDados { } }
+namespace InovarServices.API.SIGEWeb.Models { class _n { } }
 namespace InovarServices.API.SIGEWeb.Services { class _n { } }
 namespace InovarServices.API.SIGEWeb.Client { class _n { } }
 namespace InovarMais.Core { class _n { } }

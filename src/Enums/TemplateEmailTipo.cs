@@ -15,6 +15,7 @@ namespace galnevex.Services.Candidaturas.Enums
         EnvioFatura = 4,
         PreInscricaoFilhoFuncionario = 5,
         ValidacaoDados = 6,
-        FaltaDePagamento = 7
+        FaltaDePagamento = 7,
+        SemVaga = 8
     }
 }

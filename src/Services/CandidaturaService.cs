@@ -891,8 +891,8 @@ namespace galnevex.Services.Candidaturas.Services
 
             var estados = new List<int>()
             {
-                (int)EstadoCandidaturaEnum.Cancelada,
-                (int)EstadoCandidaturaEnum.Rejeitado,
+                (int)EstadoCandidaturaEnum.Anulada,
+                (int)EstadoCandidaturaEnum.Rejeitada,
             };
 
             using (var db = DBFactory.OpenDbConnection())

@@ -70,7 +70,7 @@ namespace galnevex.Services.Candidaturas.Services
                 EstadoCandidaturaEnum? estadoFinal = null;
                 var tipoPagamento = TipoPagamento.Outro;
 
-                if (estado == (int)EstadoCandidaturaEnum.Submetido)
+                if (estado == (int)EstadoCandidaturaEnum.Submetida)
                 {
                     estadoFinal = EstadoCandidaturaEnum.PreInscrito;
                     tipoPagamento = TipoPagamento.PreInscricao;
@@ -78,7 +78,7 @@ namespace galnevex.Services.Candidaturas.Services
 
                 // The two checks are separate ifs, but one status value can match at most one of
                 // them.
-                if (estado == (int)EstadoCandidaturaEnum.HaVagaMasNaoAdmitido)
+                if (estado == (int)EstadoCandidaturaEnum.AtribuirVaga)
                 {
                     estadoFinal = EstadoCandidaturaEnum.Admitido;
                     tipoPagamento = TipoPagamento.Matricula;

@@ -104,7 +104,7 @@ namespace galnevex.Services.Candidaturas.Services
                 // Counts calendar days, unlike the payment check, which counts working days.
                 DateTime dataMax = DateTime.Now.AddDays(-prazo);
 
-                List<int> estados = new List<int> { (int)EstadoCandidaturaEnum.AguardaResposta, (int)EstadoCandidaturaEnum.AguardaPagamento };
+                List<int> estados = new List<int> { (int)EstadoCandidaturaEnum.PreInscrito, (int)EstadoCandidaturaEnum.AguardaPagamento };
 
                 // Joins communications to their applications, keeping rows that have a form,
                 // status value 1 and a send date before the cutoff.

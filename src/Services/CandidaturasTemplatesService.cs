@@ -212,7 +212,7 @@ namespace galnevex.Services.Candidaturas.Services
         #region Functions used to crate common templates  
 
         /// <summary>
-        /// Builds an unsaved, official proof-of-submission template for the PreInscricao type. It
+        /// Builds an unsaved, official proof-of-submission template for the PreInscricaoSemPagamento type. It
         /// uses only the guardian name, student name and target school year markers.
         /// </summary>
         internal static CandidaturasComunicacaoTemplate DefaultTemplatePreInscricaoBasic()
@@ -220,7 +220,7 @@ namespace galnevex.Services.Candidaturas.Services
             return new CandidaturasComunicacaoTemplate
             {
                 Oficial = true,
-                Tipo = (int)TemplateEmailTipo.PreInscricao,
+                Tipo = (int)TemplateEmailTipo.PreInscricaoSemPagamento,
                 Nome = "Comprovativo de pré-inscrição",
                 Assunto = "Comprovativo de Pré-Inscrição",
                 Texto = $@"<span>Exmo(a). {FormatMarker("NOME_EE")},</span>
@@ -264,7 +264,7 @@ namespace galnevex.Services.Candidaturas.Services
             };
 
             // Only PreInscricaoComPagamento gets the payment body; every other type falls into the
-            // else branch. For example, PreInscricao gets the name "Pré-inscrição (sem
+            // else branch. For example, PreInscricaoSemPagamento gets the name "Pré-inscrição (sem
             // pagamento)".
             if (tipo == TemplateEmailTipo.PreInscricaoComPagamento)
             {
@@ -307,7 +307,7 @@ Esperamos vê-lo em breve.</div>
             return new CandidaturasComunicacaoTemplate
             {
                 Oficial = true,
-                Tipo = (int)TemplateEmailTipo.Renovacao,
+                Tipo = (int)TemplateEmailTipo.RenovacaoComPagamento,
                 Assunto = "Confirmação da receção do formulário de Renovação da Pré-Inscrição",
                 Nome = "Renovação (com pagamento)",
                 Texto = $@"<div>Exmo(a). Encarregado(a) de Educação {FormatMarker("NOME_EE")},</div>
@@ -614,7 +614,7 @@ Por favor, contacte o estabelecimento de ensino.</span>";
             return new CandidaturasComunicacaoTemplate
             {
                 Oficial = true,
-                Tipo = (int)TemplateEmailTipo.PreInscricaoEnvioFatura,
+                Tipo = (int)TemplateEmailTipo.EnvioFatura,
                 Nome = "Confirmação de pré-inscrição - envio de fatura",
                 Assunto = "Confirmação de Pré-Inscrição",
                 Texto = $@"<div>Exmo(a). Encarregado(a) de Educação {FormatMarker("NOME_EE")},</div>

@@ -131,7 +131,7 @@ namespace  galnevex.Services.Candidaturas.Services
 
             // Only New and Pre-registered count as active; applications in other states, such as
             // withdrawn or awaiting payment, do not block a new one.
-            List<int> estados = new List<int>() { (int)EstadoCandidaturaEnum.Novo, (int)EstadoCandidaturaEnum.PreInscrito };
+            List<int> estados = new List<int>() { (int)EstadoCandidaturaEnum.Submetida, (int)EstadoCandidaturaEnum.PreInscrito };
             string nifStr = nif.ToString();
 
             // Reads a single matching id; when one exists and differs from idCandidatura the

@@ -27,7 +27,7 @@ namespace galnevex.Services.Candidaturas.Services
                     if (!isModoAvancado) 
                         //nao avançado
                     {
-                        int tipoForm = (int)FormularioConfigTipo.Aluno;
+                        int tipoForm = (int)TipoFormulario.PreInscricao;
 
                         var haQuestionario = cnn.Count<CandidaturasConfigFormulario>(x => x.Tipo == tipoForm) > 0;
                         if (!haQuestionario)
@@ -47,7 +47,7 @@ namespace galnevex.Services.Candidaturas.Services
                     }
 
                     {
-                        int tipoForm = (int)FormularioConfigTipo.Aluno;
+                        int tipoForm = (int)TipoFormulario.PreInscricao;
 
                         var haQuestionario = cnn.Count<CandidaturasConfigFormulario>(x => x.Tipo == tipoForm) > 0;
                         if (!haQuestionario)
@@ -55,7 +55,7 @@ namespace galnevex.Services.Candidaturas.Services
                             FormulariosService.Create(Candidaturas.Helpers.FormularioBuilder.QuestionarioPreInscricaoDefault(), null);
                         }
                         CandidaturasConfigFormulario formularioRenovacao = new CandidaturasConfigFormulario();
-                        formularioRenovacao.SubTipo = (int)FormularioConfigSubTipo.InscricoesRenovacoes;
+                        formularioRenovacao.SubTipo = (int)SubTipoFormulario.Renovacao;
 
                         // Matches on SubTipo alone, so a renovation form of any Tipo counts as
                         // existing.
@@ -66,7 +66,7 @@ namespace galnevex.Services.Candidaturas.Services
                         }
 
                         //validacao de dados
-                        int tipoValidacao = (int)FormularioConfigSubTipo.ValidacaoDeDados;
+                        int tipoValidacao = (int)SubTipoFormulario.Validacao;
 
                         // The form is kept, not only counted, because its Id is needed further
                         // down for the data validation template.
@@ -75,7 +75,7 @@ namespace galnevex.Services.Candidaturas.Services
                         if (formularioValidacao is null)
                         {
                             formularioValidacao = new CandidaturasConfigFormulario();
-                            formularioValidacao.SubTipo = (int)FormularioConfigSubTipo.ValidacaoDeDados;
+                            formularioValidacao.SubTipo = (int)SubTipoFormulario.Validacao;
                             FormulariosService.Create(
                                 Candidaturas.Helpers.PreInscritosFormularioBuilder.QuestionarioPreInscritosDefault(), formularioValidacao);
                         }
@@ -116,7 +116,7 @@ namespace galnevex.Services.Candidaturas.Services
                             cnn.Save(temp, "");
                         }
 
-                        int tipoTemplateIntRenovaPagamento = (int)TemplateEmailTipo.RenovacaoAplicada;
+                        int tipoTemplateIntRenovaPagamento = (int)TemplateEmailTipo.RenovacaoComPagamento;
                         var haTemplatePagament = cnn.Count<CandidaturasComunicacaoTemplate>(x => x.Tipo == tipoTemplateIntRenovaPagamento) > 0;
                         if (!haTemplatePagament)
                         {
@@ -124,7 +124,7 @@ namespace galnevex.Services.Candidaturas.Services
                         }
 
 
-                        int tipoTemplateEnvioFatura = (int)TemplateEmailTipo.FaturaAdicionada;
+                        int tipoTemplateEnvioFatura = (int)TemplateEmailTipo.EnvioFatura;
                         var haTemplateEnvioFatura = cnn.Count<CandidaturasComunicacaoTemplate>(x => x.Tipo == tipoTemplateEnvioFatura) > 0;
                         if (!haTemplateEnvioFatura)
                         {
@@ -132,7 +132,7 @@ namespace galnevex.Services.Candidaturas.Services
                         }
 
                         //validacao
-                        int tipoTemplateValidacaoDados = (int)TemplateEmailTipo.EnviarValidacao;
+                        int tipoTemplateValidacaoDados = (int)TemplateEmailTipo.ValidacaoDados;
                         var haTemplateValidacaoDados = cnn.Count<CandidaturasComunicacaoTemplate>(x => x.Tipo == tipoTemplateValidacaoDados) > 0;
                         if (!haTemplateValidacaoDados)
                         {

@@ -311,7 +311,7 @@ namespace galnevex.Services.Candidaturas.Services
         /// <returns></returns>
         public static Result<Questionario> GetPreInscricao(bool setOpcoesResposta = true, bool formatTags = false)
         {
-            int tipoInt = (int)TipoFormularioEnum.PreInscricao;
+            int tipoInt = (int)TipoFormulario.PreInscricao;
             // If several rows have the pre-enrolment type, only the first one returned is used.
             var config = IdentDataConnection.FirstOrDefault<CandidaturasConfigFormulario>(x => x.Tipo == tipoInt);
             var q = GetFromJson(config);
@@ -383,7 +383,7 @@ namespace galnevex.Services.Candidaturas.Services
         /// <returns></returns>
         public static List<QuestionarioSimples> GetAllSubFormulariosSimples()
         {
-            int tipoInt = (int)TipoFormularioEnum.FormularioAdicional;
+            int tipoInt = (int)TipoFormulario.SubFormulario;
             using (var db = IdentDataConnection.DBFactory.OpenDbConnection())
             {
                 // Only the listed columns are selected, so the Json column is never read for this

@@ -20,7 +20,7 @@ namespace galnevex.Services.Candidaturas.Services
             // Reads .Value without checking the result, so the config must load.
             var config = CandidaturasConfigService.GetConfig().Value;
 
-            int estado = (int)EstadoCandidaturaEnum.Aceite;
+            int estado = (int)EstadoCandidaturaEnum.Admitido;
             // Example: with PrazoDiasPagamento of 10, the cutoff is 10 days before now.
             DateTime data = DateTime.Now.AddDays(-config.PrazoDiasPagamento);
             // Keeps accepted applications whose state changed at or after the cutoff. Rows with no

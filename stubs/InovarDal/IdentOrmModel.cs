@@ -77,7 +77,7 @@ namespace InovarDal.IdentOrmModel
         public int Tipo { get; set; }
         public bool Oficial { get; set; }
         public int? IdFormulario { get; set; }
-        public int? AnoLetivo { get; set; }
+        public int AnoLetivo { get; set; }
     }
 
     public class CandidaturasConfigFormulario
