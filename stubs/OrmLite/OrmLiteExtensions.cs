@@ -82,6 +82,17 @@ namespace ServiceStack.OrmLite
 
         public static List<T> SqlList<T>(this IDbConnection db, string sql, Dictionary<string, object> ps) => SqlList<T>(db, sql, (object)ps);
 
+        /// <summary>The first two columns of each row as key and value.</summary>
+        public static Dictionary<TKey, TValue> Dictionary<TKey, TValue>(this IDbConnection db, string sql, object ps = null)
+        {
+            var d = new Dictionary<TKey, TValue>();
+            using (var cmd = Command(db, sql, ps))
+            using (var r = cmd.ExecuteReader())
+                while (r.Read())
+                    d[(TKey)SqlTranslator.ConvertTo(r.GetValue(0), typeof(TKey))] = (TValue)SqlTranslator.ConvertTo(r.GetValue(1), typeof(TValue));
+            return d;
+        }
+
         public static T SqlScalar<T>(this IDbConnection db, string sql, object ps = null)
         {
             using (var cmd = Command(db, sql, ps))

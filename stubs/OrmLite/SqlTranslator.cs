@@ -26,6 +26,9 @@ namespace ServiceStack.OrmLite
     {
         public readonly Dictionary<string, object> Params;
 
+        /// <summary>Columns written as [Table].[Column], for statements over several tables.</summary>
+        public bool Qualify;
+
         public SqlTranslator(Dictionary<string, object> ps = null) { Params = ps ?? new Dictionary<string, object>(); }
 
         public static string Table(Type t) => t.Name;
@@ -108,7 +111,7 @@ namespace ServiceStack.OrmLite
                 case MemberExpression m when m.Member.Name == "HasValue" && Nullable.GetUnderlyingType(m.Expression.Type) != null:
                     return Visit(m.Expression) + " IS NOT NULL";
                 case MemberExpression m when IsColumn(m):
-                    return Col(m.Member.Name);
+                    return Qualify ? Col(Table(m.Expression.Type)) + "." + Col(m.Member.Name) : Col(m.Member.Name);
                 case MethodCallExpression c:
                     return VisitCall(c);
                 case ConditionalExpression ce:
