@@ -10,6 +10,7 @@ namespace galnevex.Services.Candidaturas.Models
     public class Questionario : QQuestionario
     {
         public int IdFormulario { get; set; }
+        public int AnoLetivo { get; set; }
         /// <summary>
         /// Either bound may be null, leaving that side of the window open.
         /// </summary>

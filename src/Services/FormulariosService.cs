@@ -9,6 +9,7 @@ using galnevex.Services.Candidaturas.Services.Faturacao;
 using galnevex.Services.Candidaturas.Models;
 using galnevex.Services.Responses;
 using ServiceStack.OrmLite;
+using ServiceStack;
 using ServiceStack.Text;
 using System;
 using System.Collections.Generic;

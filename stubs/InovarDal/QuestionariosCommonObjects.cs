@@ -71,6 +71,9 @@ namespace InovarDal.QuestionariosCommonObjects
 
         /// <summary>Every question of every section, in section order; the questions themselves, not copies.</summary>
         public List<QPergunta> GetPerguntas() => Seccoes.SelectMany(s => s.Perguntas).ToList();
+
+        /// <summary>The question with that id, in any section; null when there is none.</summary>
+        public QPergunta GetPergunta(string id) => GetPerguntas().FirstOrDefault(p => p.ID == id);
     }
 
     public class QRespostaSimples

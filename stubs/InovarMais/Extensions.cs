@@ -53,3 +53,12 @@ namespace InovarMais.Core.Extensions.Data
         }
     }
 }
+
+namespace InovarMais.Core.Shared
+{
+    public static class DateExtensions
+    {
+        /// <summary>The last instant of the same day.</summary>
+        public static DateTime EndOfDay(this DateTime d) => d.Date.AddDays(1).AddTicks(-1);
+    }
+}
