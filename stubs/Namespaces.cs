@@ -19,7 +19,6 @@ namespace InovarProfissionalDAL.JsonClasses { class _n { } }
 namespace InovarProfissionalDAL.DAL { class _n { } }
 namespace Relatorios.Alunos { class _n { } }
 namespace ExcelManager { class _n { } }
-namespace galnevex.ExcelManager { public class PrettyXLSX { public class Cell {} } public enum HorizontalAlignment { Left, Center } }
 namespace galnevex.Services.Helpers { class _n { } }
 namespace galnevex.Services.Extensions { class _n { } }
 namespace galnevex.Services.Candidaturas.Services.Bases { class _n { } }

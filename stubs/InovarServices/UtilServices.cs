@@ -40,6 +40,12 @@ namespace InovarServices.EnsinoBasico
             var s = string.IsNullOrWhiteSpace(ip) ? (user ?? "") : (user ?? "") + " (" + ip + ")";
             return s.Length > max ? s.Substring(0, max) : s;
         }
+
+        public static string BuildBySubSonic(string user, string ip) => BuildBySubSonic(user, ip, 250);
+
+        /// <summary>The whole number in the value, or 0 when it holds none.</summary>
+        public static int CInteger(object value)
+            => int.TryParse(Convert.ToString(value)?.Trim(), out var n) ? n : 0;
     }
 }
 
@@ -47,6 +53,49 @@ namespace InovarServices.GLOBAL_
 {
     public class UtilService
     {
+        static readonly string[] DateFormats = { "dd/MM/yyyy", "dd-MM-yyyy", "yyyy-MM-dd", "dd/MM/yyyy HH:mm:ss", "yyyy-MM-ddTHH:mm:ss" };
+
+        /// <summary>A date written day first (dd/MM/yyyy) or as ISO; null when it is not a date.</summary>
+        public static DateTime? CDateMinhaNullable(string value)
+            => DateTime.TryParseExact(value?.Trim(), DateFormats, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var d) ? d : (DateTime?)null;
+
+        /// <summary>Whole years from birth to the given day.</summary>
+        public int CalculaIdade(DateTime nascimento, DateTime dia)
+        {
+            int idade = dia.Year - nascimento.Year;
+            return nascimento.Date > dia.AddYears(-idade).Date ? idade - 1 : idade;
+        }
+
+        /// <summary>True for null, blank text, a default value (0, DateTime.MinValue) or an empty list.</summary>
+        public bool Empty<T>(T value)
+        {
+            switch (value)
+            {
+                case null: return true;
+                case string s: return string.IsNullOrWhiteSpace(s);
+                case System.Collections.ICollection c: return c.Count == 0;
+            }
+            return EqualityComparer<T>.Default.Equals(value, default(T));
+        }
+
+        /// <summary>The list cut into consecutive pieces of at most size items.</summary>
+        public IEnumerable<List<T>> GetSplittedList<T>(List<T> list, int size)
+        {
+            for (int i = 0; i < list.Count; i += size)
+                yield return list.GetRange(i, Math.Min(size, list.Count - i));
+        }
+
+        /// <summary>
+        /// The ids of the postal codes "c4-c3", those whose locality matches first; none when the
+        /// code is not in T_Codigos_Postais.
+        /// </summary>
+        public List<string> ValidaCodigoPostal(string c4, string c3, string localidade)
+        {
+            using (var db = IdentDataConnection.DBFactory.OpenDbConnection())
+                return db.Query<long>("SELECT Id FROM T_Codigos_Postais WHERE Codigo LIKE @cp || '%' ORDER BY CASE WHEN Codigo LIKE '%' || @loc THEN 0 ELSE 1 END, Id",
+                    new { cp = c4 + "-" + c3, loc = localidade ?? "" }).Select(x => x.ToString()).ToList();
+        }
+
         /// <summary>The parishes of one municipality: id to name.</summary>
         public Dictionary<string, string> Get_Freguesias(string idConcelho)
         {
