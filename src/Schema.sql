@@ -142,3 +142,93 @@ CREATE TABLE Escola (
     Id INTEGER PRIMARY KEY,
     NomeImpressao TEXT
 );
+
+CREATE TABLE Feriados (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AnoLetivo INTEGER NOT NULL,
+    Data TEXT NOT NULL,
+    Descricao TEXT
+);
+
+CREATE TABLE IdentAluno (
+    Pk_IdentAluno INTEGER PRIMARY KEY AUTOINCREMENT,
+    NumeroProcesso INTEGER NOT NULL DEFAULT 0,
+    NFiscal INTEGER NOT NULL DEFAULT 0,
+    Fk_Escola INTEGER NOT NULL DEFAULT 0,
+    Id_Codigo_Postal INTEGER NOT NULL DEFAULT 0,
+    Id_Freguesia_Residencia INTEGER NOT NULL DEFAULT 0,
+    Id_Naturalidade INTEGER NOT NULL DEFAULT 0,
+    Id_NaturalidadePais INTEGER NOT NULL DEFAULT 0,
+    Id_Nacionalidade INTEGER NOT NULL DEFAULT 0,
+    Id_TipoDocIdent INTEGER NOT NULL DEFAULT 0,
+    SubsidioEntidade INTEGER NOT NULL DEFAULT 0,
+    NFiscalMAE INTEGER NOT NULL DEFAULT 0,
+    IdTipoDocMae INTEGER NOT NULL DEFAULT 0,
+    Id_Naturalidade_Mae INTEGER NOT NULL DEFAULT 0,
+    Id_Nacionalidade_Mae INTEGER NOT NULL DEFAULT 0,
+    Codigo_Nivel_Mae INTEGER NOT NULL DEFAULT 0,
+    Id_SituacaoEmp_Mae INTEGER NOT NULL DEFAULT 0,
+    Codigo_Socio_Mae INTEGER NOT NULL DEFAULT 0,
+    NFiscalPAI INTEGER NOT NULL DEFAULT 0,
+    IdTipoDocPai INTEGER NOT NULL DEFAULT 0,
+    Id_Naturalidade_Pai INTEGER NOT NULL DEFAULT 0,
+    Id_Nacionalidade_Pai INTEGER NOT NULL DEFAULT 0,
+    Codigo_Nivel_Pai INTEGER NOT NULL DEFAULT 0,
+    Id_SituacaoEmp_Pai INTEGER NOT NULL DEFAULT 0,
+    Codigo_Socio_Pai INTEGER NOT NULL DEFAULT 0,
+    Nome TEXT,
+    Sexo TEXT,
+    Residencia TEXT,
+    OutroDocIdent TEXT,
+    SubsidioNumero TEXT,
+    N_Benef TEXT,
+    TELEFONE1 TEXT,
+    TELEFONE2 TEXT,
+    TELEFONE3 TEXT,
+    Telemovel TEXT,
+    Email TEXT,
+    Mae TEXT,
+    MoradaMae TEXT,
+    NissMae TEXT,
+    SnsMae TEXT,
+    DocIdent_Mae TEXT,
+    Email_Mae TEXT,
+    Telemovel_Mae TEXT,
+    EntidadeEmpregadoraMae TEXT,
+    CP4Mae TEXT,
+    CP3Mae TEXT,
+    CPLocalidadeMae TEXT,
+    Pai TEXT,
+    MoradaPai TEXT,
+    NissPai TEXT,
+    SnsPai TEXT,
+    DocIdent_Pai TEXT,
+    Email_Pai TEXT,
+    Telemovel_Pai TEXT,
+    EntidadeEmpregadoraPai TEXT,
+    CP4Pai TEXT,
+    CP3Pai TEXT,
+    CPLocalidadePai TEXT,
+    Nascimento TEXT,
+    ValidadeDocIdent TEXT,
+    DataNascimento_Mae TEXT,
+    DataNascimento_Pai TEXT
+);
+
+CREATE TABLE AlunoDocumento (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    IdAluno INTEGER NOT NULL REFERENCES IdentAluno (Pk_IdentAluno),
+    Data TEXT NOT NULL,
+    Tipo TEXT,
+    Nome TEXT,
+    Ficheiro TEXT,
+    Conteudo BLOB,
+    CriadoPor TEXT
+);
+
+CREATE TABLE AlunoTurma (
+    IdAluno INTEGER NOT NULL REFERENCES IdentAluno (Pk_IdentAluno),
+    AnoLetivo INTEGER NOT NULL,
+    Ano TEXT,
+    Turma TEXT
+);

@@ -1,10 +1,9 @@
 
 namespace InovarDal.IdentModel { class _n { } }
-namespace InovarDal.DALIDENT { class _n { } }
 namespace ServiceStack.OrmLite { class _n { } }
 namespace ServiceStack.OrmLite.Dapper { class _n { } }
 namespace InovarServices { class _n { } }
-namespace InovarServices.EnsinoBasico { class _n { } public class DTOAlunoIdentSimples { } }
+namespace InovarServices.EnsinoBasico { class _n { } }
 namespace InovarServices.EnsinoBasico.Dto { class _n { } }
 namespace InovarServices.DALDTOs { public class DTOAnexoEmail { } }
 namespace InovarServices.Extensions { class _n { } }
@@ -13,11 +12,8 @@ namespace InovarServices.API.SIGEWeb.Services { class _n { } }
 namespace InovarServices.API.SIGEWeb.Client { class _n { } }
 namespace InovarMais.Core { class _n { } }
 namespace InovarMais.Core.Extensions.Standard { class _n { } }
-namespace InovarMais.Core.Shared { class _n { } }
 namespace InovarProfissionalDAL.Objects { class _n { } }
 namespace InovarProfissionalDAL.JsonClasses { class _n { } }
-namespace InovarProfissionalDAL.DAL { class _n { } }
-namespace Relatorios.Alunos { class _n { } }
 namespace ExcelManager { class _n { } }
 namespace galnevex.Services.Helpers { class _n { } }
 namespace galnevex.Services.Extensions { class _n { } }

@@ -1050,7 +1050,7 @@ namespace  galnevex.Services.Candidaturas.Services
         /// </summary>
         private static string ToHtml(string txt)
         {
-            if (StringExt.NullOrWhiteSpace(txt))
+            if (string.IsNullOrWhiteSpace(txt))
             {
                 return "";
             }

@@ -7,6 +7,23 @@ using System.Linq;
 
 namespace InovarMais.Core.Extensions
 {
+    public static class Dates
+    {
+        /// <summary>True when d falls within [inicio, fim], both ends included.</summary>
+        public static bool IsBetween(DateTime d, DateTime inicio, DateTime fim) => d >= inicio && d <= fim;
+
+        /// <summary>A school year by its starting year: 2027 gives "2027/2028".</summary>
+        public static string ToStringAnoLectivo(this int ano) => ano + "/" + (ano + 1);
+
+        public static string To_ddmmyyyyhhmmss(this DateTime d) => d.ToString("dd/MM/yyyy HH:mm:ss");
+    }
+
+    public static class StringExtensions
+    {
+        /// <summary>The whole number in the text, or 0 when it holds none.</summary>
+        public static int ToInt(this string s) => int.TryParse(s?.Trim(), out var n) ? n : 0;
+    }
+
     public static class EnumExtensions
     {
         /// <summary>The value's [Description], or its name when it has none.</summary>
@@ -60,5 +77,13 @@ namespace InovarMais.Core.Shared
     {
         /// <summary>The last instant of the same day.</summary>
         public static DateTime EndOfDay(this DateTime d) => d.Date.AddDays(1).AddTicks(-1);
+    }
+}
+
+namespace InovarMais.Core.Extensions
+{
+    public static class ImageExtensions
+    {
+        public static System.Drawing.Image ToImage(this byte[] bytes) => System.Drawing.Image.FromStream(new System.IO.MemoryStream(bytes));
     }
 }

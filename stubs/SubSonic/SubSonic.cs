@@ -128,7 +128,7 @@ namespace SubSonic
     /// </summary>
     public abstract class ActiveRecord
     {
-        public bool IsNew { get; protected set; } = true;
+        [ServiceStack.OrmLite.Ignore] public bool IsNew { get; protected set; } = true;
 
         protected void LoadBy(string table, string column, object value)
         {
