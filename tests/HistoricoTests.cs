@@ -19,8 +19,8 @@ namespace galnevex.Services.Candidaturas.Tests
                 Assert.True(saved.Ok);
                 Assert.True(saved.Value > 0);
 
-                CandidaturasHistoricoService.SaveIfChanged(db, c, null, null, EstadoCandidaturaEnum.PreInscrito, "secretaria", "");
-                CandidaturasHistoricoService.SaveIfChanged(db, c, null, 6, EstadoCandidaturaEnum.Admitido, "secretaria", "");
+                CandidaturasHistoricoService.SaveIfChanged(db, c, null, null, EstadoCandidaturaEnum.PreInscrito, null, "secretaria", "");
+                CandidaturasHistoricoService.SaveIfChanged(db, c, null, 6, EstadoCandidaturaEnum.Admitido, null, "secretaria", "");
                 db.Save(new CandidaturasPagamento { IdCandidatura = c.Id, Data = DateTime.Now, Valor = 150.5m, Tipo = (int)TipoPagamento.Matricula }, "secretaria");
             }
 

@@ -10,7 +10,9 @@ namespace galnevex.Services.Candidaturas.Models
     public class AlterarEstadoModel
     {
         public List<int> IdsCandidaturas { get; set; }
-        public EstadoCandidaturaEnum Estado { get; set; }
+        public EstadoCandidaturaEnum? Estado { get; set; }
+        public int? IdSubEstado { get; set; }
+        public bool LimparSubEstado { get; set; }
     }
 
     public class AlterarDataPreInscricaoModel
@@ -23,6 +25,7 @@ namespace galnevex.Services.Candidaturas.Models
     {
         public int IdCandidatura { get; set; }
         public bool Validada { get; set; }
+        public double? Pontuacao { get; set; }
     }
 
     /// <summary>

@@ -50,6 +50,10 @@ namespace galnevex.Services.Candidaturas.Models
         public string EscolaProveniencia { get; set; }
         public string Nota { get; set; }
         public bool Validada { get; set; }
+        public int? IdSubEstado { get; set; }
+        public int IdAluno { get; set; }
+        public double? Pontuacao { get; set; }
+        public bool PontuacaoAtualizada { get; set; }
     }
 
     /// <summary>

@@ -2300,13 +2300,13 @@ namespace galnevex.Services.Candidaturas.Services
         }
 
         /// <summary>
-        /// True when the candidature has at least one form of either renewal type, counted in one
+        /// True when the candidature has at least one answered sub-form (renewals are sub-forms), counted in one
         /// scalar query.
         /// </summary>
         internal static bool TemRenovacao(IDbConnection db, int idCandidatura)
         {
 
-            var tipos = new int[] { (int)FormularioTipoEnum.PreInscRenovacao, (int)FormularioTipoEnum.InscRenovacao };
+            var tipos = new int[] { (int)TipoFormulario.SubFormulario };
 
             var query = db
                     .CreateExpression<CandidaturaFormulario>()

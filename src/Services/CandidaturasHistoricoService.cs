@@ -126,9 +126,15 @@ namespace galnevex.Services.Candidaturas.Services
         /// row if any of them changed. The entity is changed in memory but not saved here, so the
         /// caller must persist it. The change date moves only when the status changes.
         /// </summary>
-        internal static void SaveIfChanged(IDbConnection db, InovarDal.IdentOrmModel.Candidatura c, int? anoLetivo, int? anoEscolar, EstadoCandidaturaEnum? estado, string user, string ip)
+        internal static void SaveIfChanged(IDbConnection db, InovarDal.IdentOrmModel.Candidatura c, int? anoLetivo, int? anoEscolar, EstadoCandidaturaEnum? estado, int? idSubEstado, string user, string ip)
         {
             bool changed = false;
+
+            if (idSubEstado != null && idSubEstado != c.IdSubEstado)
+            {
+                c.IdSubEstado = idSubEstado;
+                changed = true;
+            }
 
             if (estado != null && (int)estado != c.Estado)
             {

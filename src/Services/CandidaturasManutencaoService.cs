@@ -16,6 +16,7 @@ using ServiceStack.OrmLite;
 using InovarServices.EnsinoBasico;
 using galnevex.Services.Candidaturas.Enums;
 using InovarDal.IdentOrmModel;
+using galnevex.Services.Candidaturas.Models;
 using System.Data;
 using InovarServices.GLOBAL_;
 
@@ -75,7 +76,7 @@ namespace galnevex.Services.Candidaturas.Services
                     {
                         // The state is changed before the email is sent, so the applicant is
                         // notified of a cancellation already recorded.
-                        CandidaturaService.UpdateCandidatura(dbc, cand, EstadoCandidaturaEnum.Anulada, null, null, null, "Serviço Manutenção");
+                        CandidaturaService.UpdateCandidatura(dbc, cand, EstadoCandidaturaEnum.Anulada, null, null, null, "Serviço Manutenção", "");
                         CandidaturasComunicarService.TrySendEmailFaltaPagamento(cand, "Serviço Manutenção");
 
                     }
@@ -152,7 +153,7 @@ namespace galnevex.Services.Candidaturas.Services
 
 
 
-                        CandidaturaService.UpdateCandidatura(dbc, cand, EstadoCandidaturaEnum.Desistiu, null, null, null, "Serviço Manutenção");
+                        CandidaturaService.UpdateCandidatura(dbc, cand, EstadoCandidaturaEnum.Desistiu, null, null, null, "Serviço Manutenção", "");
 
 
                     }
@@ -192,7 +193,7 @@ namespace galnevex.Services.Candidaturas.Services
                     // later than today's midnight, so the record is kept until tomorrow.
                     if (c.DataAlteracaoEstado.Value.AddMonths(6) > DateTime.Now.Date) continue;
 
-                    CandidaturaService.DeleteCandidatura(c.Id, "Serviço Manutenção");
+                    CandidaturaService.DeleteCandidatura(c.Id, "Serviço Manutenção", "", 0);
                 }
 
 
@@ -217,7 +218,7 @@ namespace galnevex.Services.Candidaturas.Services
                     // Same rule as the cancelled records, but with a seven-day window.
                     if (c.DataAlteracaoEstado.Value.AddDays(7) > DateTime.Now.Date) continue;
 
-                    CandidaturaService.DeleteCandidatura(c.Id, "Serviço Manutenção");
+                    CandidaturaService.DeleteCandidatura(c.Id, "Serviço Manutenção", "", 0);
                 }
 
 

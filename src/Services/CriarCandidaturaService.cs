@@ -215,7 +215,7 @@ namespace  galnevex.Services.Candidaturas.Services
                         CandidaturasHistoricoService.Save(db, cnd.Id,
                                                                 cnd.AnoLetivoDestino,
                                                                 cnd.AnoEscolarDestino,
-                                                                cnd.Estado);
+                                                                cnd.Estado, "", "");
 
                         dados.IdCandidatura = cnd.Id;
                         // Type 0 marks the saved form as the pre-inscription form, the same type
@@ -799,7 +799,7 @@ namespace  galnevex.Services.Candidaturas.Services
         /// <summary>
         /// Tenta apagar os ficheiros
         /// </summary>
-        internal static bool TryDeleteFiles(List<int> ids)
+        internal static bool TryDeleteFiles(List<long> ids)
         {
             // Failures while deleting are swallowed and reported only as false; the callers here
             // ignore the result.
@@ -1010,7 +1010,7 @@ namespace  galnevex.Services.Candidaturas.Services
                             if (p.ID == "e46f3d54-4b90-4063-b321-336e4031ec60")
                             {
                                 padraoString.AppendFormat(padraoStringPergunta, p.Texto,
-                                ToHtml(c.GetResposta(p.ID, isTelefone: false)));
+                                ToHtml(c.GetResposta(p.ID)));
                             }
                         }
                         else if (p.TipoDeResposta == QTipoDeResposta.DistritoConcelho)
@@ -1033,7 +1033,7 @@ namespace  galnevex.Services.Candidaturas.Services
                         }
                         else
                         {
-                            padraoString.AppendFormat(padraoStringPergunta, p.Texto, ToHtml(c.GetResposta(p.ID, isTelefone: isTelefone)));
+                            padraoString.AppendFormat(padraoStringPergunta, p.Texto, ToHtml(c.GetResposta(p.ID)));
                         }
                     }
 

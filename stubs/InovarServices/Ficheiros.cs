@@ -40,7 +40,7 @@ namespace InovarServices
             return File.Exists(path) ? File.ReadAllBytes(path) : null;
         }
 
-        public static void DeleteFiles(IEnumerable<int> ids)
+        public static void DeleteFiles(IEnumerable<long> ids)
         {
             foreach (var id in ids)
                 File.Delete(Path.Combine(Pasta(), id.ToString()));
