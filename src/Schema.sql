@@ -140,7 +140,18 @@ CREATE TABLE Parentesco_Misi (Pk_ParentescoMISI INTEGER PRIMARY KEY AUTOINCREMEN
 
 CREATE TABLE Escola (
     Id INTEGER PRIMARY KEY,
-    NomeImpressao TEXT
+    NomeImpressao TEXT,
+    EntidadeMB TEXT
+);
+
+CREATE TABLE Faturas (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Numero TEXT NOT NULL,
+    Emissor TEXT NOT NULL,
+    IdCandidatura INTEGER NOT NULL,
+    Nome TEXT, Nif TEXT, Morada TEXT, CodigoPostal TEXT, Localidade TEXT, Email TEXT,
+    Valor NUMERIC NOT NULL,
+    Data TEXT NOT NULL
 );
 
 CREATE TABLE Feriados (

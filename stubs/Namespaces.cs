@@ -9,7 +9,6 @@ namespace InovarServices.DALDTOs { public class DTOAnexoEmail { } }
 namespace InovarServices.Extensions { class _n { } }
 namespace InovarServices.API.SIGEWeb.Models { class _n { } }
 namespace InovarServices.API.SIGEWeb.Services { class _n { } }
-namespace InovarServices.API.SIGEWeb.Client { class _n { } }
 namespace InovarMais.Core { class _n { } }
 namespace InovarMais.Core.Extensions.Standard { class _n { } }
 namespace InovarProfissionalDAL.Objects { class _n { } }

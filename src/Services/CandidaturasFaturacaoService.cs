@@ -190,18 +190,18 @@ namespace galnevex.Services.Candidaturas.Services
         /// Returns whatever the currently selected provider gives for the id; a null result is
         /// handled by the caller.
         /// </summary>
-        private static byte[] GetDocumento(string idDocumento)
+        private static byte[] GetDocumento(long idDocumento)
         {
             return GetProvider().GetDocumento(idDocumento);
         }
 
         /// <summary>
-        /// A blank document id, or "0", counts as no document and is rejected before anything is
+        /// A document id of 0 counts as no document and is rejected before anything is
         /// stored.
         /// </summary>
         private static Result ProcessarPagamento(
             int idCandidatura, 
-            string idDocumento, 
+            long idDocumento, 
             decimal valor, 
             TipoPagamento tipoPagamento, 
             EstadoCandidaturaEnum? estadoFinal, 
@@ -210,7 +210,7 @@ namespace galnevex.Services.Candidaturas.Services
         {
             try
             {
-                if (string.IsNullOrWhiteSpace(idDocumento) || idDocumento == "0")
+                if (idDocumento == 0)
                 {
                     return Result.FromError("Não foi possível gerar o documento");
                 }
@@ -252,7 +252,7 @@ namespace galnevex.Services.Candidaturas.Services
         private static Result GravarPagamento(int idCandidatura,
             decimal valor, 
             TipoPagamento tipo, 
-            string idDocumento, 
+            long idDocumento, 
             EstadoCandidaturaEnum? estadoFinal,
             string user,
             string ip
