@@ -50,7 +50,8 @@ CREATE TABLE CandidaturasComunicacao (
     IdFormulario INTEGER,
     Assunto TEXT,
     DataEnvio TEXT NOT NULL,
-    Estado INTEGER NOT NULL DEFAULT 0
+    Estado INTEGER NOT NULL DEFAULT 0,
+    ModifiedBy TEXT, ModifiedOn TEXT
 );
 
 CREATE TABLE CandidaturasComunicacaoTemplate (
