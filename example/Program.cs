@@ -14,6 +14,7 @@ using (var db = IdentDataConnection.DBFactory.OpenDbConnection())
     db.ExecuteSql(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Schema.sql")));
     foreach (var (id, nome) in new[] { (1, "1.º ano"), (5, "5.º ano"), (7, "7.º ano") })
         db.ExecuteSql("insert into AnoEscolar (Id, Nome) values (@id, @nome)", new { id, nome });
+    db.ExecuteSql("insert into Escola (Id, NomeImpressao, EntidadeMB) values (1, 'Escola Básica do Exemplo', '21432')");
     Console.WriteLine("Database created: " + file);
 
     foreach (var (ano, estado) in new[] { (5, EstadoCandidaturaEnum.Admitido), (5, EstadoCandidaturaEnum.PreInscrito), (7, EstadoCandidaturaEnum.Desistiu) })
@@ -22,6 +23,16 @@ using (var db = IdentDataConnection.DBFactory.OpenDbConnection())
 
 foreach (var l in CandidaturasAnaliseService.GetGeral(null, 2027))
     Console.WriteLine($"Analysis: {l.AnoEscolarDestinoDescricao} {l.AnoLetivoDestino}: total {l.Total}, admitted {l.Admitidos}, withdrawn {l.Desistencias}, not admitted {l.NaoAdmitidos}");
+
+DefaultsService.CheckCreateDefaults(true);
+var aluna = new Candidatura { Id = 1, Nome = "Ana Silva", NomeEE = "Rui Silva", AnoLetivoDestino = 2027, AnoEscolarDestino = 5 };
+var refMB = CandidaturasFaturacaoService.GetReferenciaMB(aluna.Id, 25m).Value;
+foreach (var tipo in Enum.GetValues<TemplateEmailTipo>())
+{
+    var t = CandidaturasTemplatesService.GetByTipo(tipo);
+    if (t != null)
+        Console.WriteLine($"Template {tipo}: {t.Assunto}\n  " + CandidaturasTemplatesService.Format(t.Texto, aluna, refMB, true, 25m, 5, 10).Replace("\n", "\n  "));
+}
 
 var texto = TemplateFormatter.Format("Caro(a) ##NOME##, a referência MB ##REFMB## é para ##ANOLETIVO_DESTINO##.",
     "123 456 789", "Ana Silva", "2027/2028");
