@@ -5,8 +5,12 @@ using galnevex.Services.Candidaturas.Helpers;
 using galnevex.Services.Candidaturas.Services;
 using InovarDal;
 using InovarDal.IdentOrmModel;
+using galnevex.Services.Candidaturas.Models;
+using netDumbster.smtp;
 using ServiceStack.OrmLite;
 
+// A local netDumbster server stands in for the school's SMTP server.
+using var smtp = SimpleSmtpServer.Start();
 var file = Environment.GetEnvironmentVariable("CANDIDATURAS_DB") ?? "candidaturas.db";
 if (!file.Contains("=") && File.Exists(file)) File.Delete(file);
 using (var db = IdentDataConnection.DBFactory.OpenDbConnection())
@@ -14,6 +18,8 @@ using (var db = IdentDataConnection.DBFactory.OpenDbConnection())
     db.ExecuteSql(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Schema.sql")));
     foreach (var (id, nome) in new[] { (1, "1.º ano"), (5, "5.º ano"), (7, "7.º ano") })
         db.ExecuteSql("insert into AnoEscolar (Id, Nome) values (@id, @nome)", new { id, nome });
+    db.ExecuteSql("insert into CandidaturasConfig (PrazoDiasResponder, ContaEmail) values (5, @conta)",
+        new { conta = $"{{\"ServidorSmtp\":\"127.0.0.1\",\"Porta\":\"{smtp.Configuration.Port}\",\"Remetente\":\"secretaria@escola.pt\"}}" });
     db.ExecuteSql("insert into Escola (Id, NomeImpressao, EntidadeMB) values (1, 'Escola Básica do Exemplo', '21432')");
     Console.WriteLine("Database created: " + file);
 
@@ -33,6 +39,24 @@ foreach (var tipo in Enum.GetValues<TemplateEmailTipo>())
     if (t != null)
         Console.WriteLine($"Template {tipo}: {t.Assunto}\n  " + CandidaturasTemplatesService.Format(t.Texto, aluna, refMB, true, 25m, 5, 10).Replace("\n", "\n  "));
 }
+
+foreach (var f in FormulariosService.GetAllSubFormulariosSimples())
+    Console.WriteLine($"Form: {f.Id} {f.Titulo} ({f.SubTipo})");
+
+var ana = new Candidatura { Nome = "Ana Silva", NomeEE = "Rui Silva", EmailComunicacoes = "rui@familia.pt", AnoLetivoDestino = 2027, AnoEscolarDestino = 5, Estado = (int)EstadoCandidaturaEnum.PreInscrito };
+using (var db = IdentDataConnection.DBFactory.OpenDbConnection())
+{
+    db.Save(ana, "example");
+    var renovacao = FormulariosService.GetAllSubFormulariosSimples().First(f => f.SubTipo == SubTipoFormulario.Renovacao);
+    db.Save(new CandidaturasComunicacao { IdCandidatura = ana.Id, IdFormulario = renovacao.Id, Assunto = "Renovação", DataEnvio = DateTime.Now, Estado = (int)EstadoComunicacao.AguardaResposta }, "example");
+    db.Save(new CandidaturaResposta { IdCandidatura = ana.Id, IdPergunta = "q-escola", Resposta = "Escola da Ponte" }, "example");
+}
+var mail = CandidaturasComunicarService.TrySendEmailPreInscricao(ana, EstadoCandidaturaEnum.PreInscrito, CandidaturasConfigService.GetConfig().Value, false);
+Console.WriteLine($"Pre-enrolment e-mail sent: {mail.Ok}; the mail server received {smtp.ReceivedEmailCount}: {smtp.ReceivedEmail.LastOrDefault()?.Subject}");
+foreach (var c in ComunicacoesService.GetComunicacoes().Value)
+    Console.WriteLine($"Communication: {c.Nome} '{c.Assunto}' {c.Estado}, form {c.TituloFormulario}, reply by {c.PrazoParaResponder:yyyy-MM-dd}");
+var achadas = ComunicacoesService.ComunicacoesPesquisa(new ComunicacaoPesquisa { IdFormulario = ComunicacoesService.GetComunicacoes().Value.First(c => c.IdFormulario != null).IdFormulario.Value, IdPergunta = "q-escola", Texto = "Ponte" }).Value;
+Console.WriteLine($"Communications whose answer holds 'Ponte': {achadas.Count}");
 
 var texto = TemplateFormatter.Format("Caro(a) ##NOME##, a referência MB ##REFMB## é para ##ANOLETIVO_DESTINO##.",
     "123 456 789", "Ana Silva", "2027/2028");

@@ -32,5 +32,18 @@ namespace galnevex.Services.Candidaturas.Tests
                 Assert.Empty(ComunicacoesService.ComunicacoesPesquisa(new ComunicacaoPesquisa { IdFormulario = form.Id, IdPergunta = "q1", Texto = "Rita" }).Value);
             }
         }
+    
+        [Fact]
+        public void ResponderPreInscricao_WithoutConfiguredForm_IsAnError()
+        {
+            var r = FormulariosService.GetDadosParaResponderPreInscricao();
+            Assert.False(r.Ok);
+            Assert.Equal(Resources.Traducao.RI_FormularioNaoEncontrado, r.Message);
+            Assert.True(DefaultsService.CheckCreateDefaults(false).Ok);
+            using (var db = Open()) db.ExecuteSql("insert into Escola (Id, NomeImpressao) values (1, 'Escola')");
+            var dados = FormulariosService.GetDadosParaResponderPreInscricao();
+            Assert.True(dados.Ok, dados.Message);
+            Assert.Equal("Escola", dados.Value.NomeEscola);
+        }
     }
 }
