@@ -27,7 +27,7 @@ CREATE TABLE candidatura (
 
 CREATE TABLE CandidaturaResposta (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id),
+    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id) DEFERRABLE INITIALLY DEFERRED,
     IdFormulario INTEGER NOT NULL DEFAULT 0,
     IdPergunta TEXT NOT NULL,
     Resposta TEXT,
@@ -38,7 +38,7 @@ CREATE TABLE CandidaturaResposta (
 
 CREATE TABLE CandidaturaFormulario (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id),
+    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id) DEFERRABLE INITIALLY DEFERRED,
     IdFormulario INTEGER NOT NULL,
     TipoFormulario INTEGER NOT NULL DEFAULT 0,
     Data TEXT NOT NULL
@@ -46,7 +46,7 @@ CREATE TABLE CandidaturaFormulario (
 
 CREATE TABLE CandidaturasComunicacao (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id),
+    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id) DEFERRABLE INITIALLY DEFERRED,
     IdFormulario INTEGER,
     Assunto TEXT,
     DataEnvio TEXT NOT NULL,
@@ -84,7 +84,7 @@ CREATE TABLE CandidaturasSubEstadoConfig (
 
 CREATE TABLE CandidaturasHistorico (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id),
+    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id) DEFERRABLE INITIALLY DEFERRED,
     Data TEXT NOT NULL,
     AnoLetivoDestino INTEGER NOT NULL DEFAULT 0,
     AnoEscolarDestino INTEGER NOT NULL DEFAULT 0,
@@ -94,7 +94,7 @@ CREATE TABLE CandidaturasHistorico (
 
 CREATE TABLE CandidaturasPagamento (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id),
+    IdCandidatura INTEGER NOT NULL REFERENCES candidatura(Id) DEFERRABLE INITIALLY DEFERRED,
     Data TEXT NOT NULL,
     Valor NUMERIC NOT NULL DEFAULT 0,
     Tipo INTEGER NOT NULL DEFAULT 0,
