@@ -58,6 +58,30 @@ foreach (var c in ComunicacoesService.GetComunicacoes().Value)
 var achadas = ComunicacoesService.ComunicacoesPesquisa(new ComunicacaoPesquisa { IdFormulario = ComunicacoesService.GetComunicacoes().Value.First(c => c.IdFormulario != null).IdFormulario.Value, IdPergunta = "q-escola", Texto = "Ponte" }).Value;
 Console.WriteLine($"Communications whose answer holds 'Ponte': {achadas.Count}");
 
+var ids = new[] { ("Tiago Costa", "234567890"), ("Marta Costa", "234567891") }.Select(a => CriarCandidaturaService.CriarCandidatura(new RespostasCandidatura
+{
+    AnoLetivo = 2026,
+    IdFormulario = FormulariosService.GetPreInscricao().Value.IdFormulario,
+    Respostas = new List<RespostaPergunta>
+    {
+        new() { IdPergunta = "cbbe9b84-758c-4a7d-a4b8-96504e2d7d47", Resposta = a.Item1 },
+        new() { IdPergunta = "df1fdef6-c871-443d-9dc9-c85c7d3f5679", Resposta = a.Item2 },
+        new() { IdPergunta = "72f67bdb-7132-4f76-8553-f387bff7c33a", Resposta = "2027/2028" },
+        new() { IdPergunta = "e7dee2e8-a1d7-4a5d-9665-6d02e3b41f61", Resposta = "5.º ano" },
+    }
+}).IdCandidatura).ToList();
+Console.WriteLine($"Applications made from answers: {string.Join(", ", ids.Select(i => CandidaturaService.GetSimplesById(i).Value).Select(c => $"{c.Nome} n.º {c.NumeroDeInscricao} {c.Estado}"))}");
+CandidaturaService.AlterarEstado(new AlterarEstadoModel { IdsCandidaturas = ids, Estado = EstadoCandidaturaEnum.Admitido }, "example", "", 1);
+CandidaturaService.UpdateValidacao(new AlterarValidacaoModel { IdCandidatura = ids[0], Validada = true, Pontuacao = 14 }, "example", "");
+CandidaturaService.UpdateNota(new CandidaturaNotaModel { IdCandidatura = ids[0], Nota = "Entrevista feita" }, "example", "", 1);
+foreach (var c in CandidaturaService.GetAll(x => ids.Contains(x.Id)).Value)
+    Console.WriteLine($"Application {c.Nome}: {c.Estado}, validated {c.Validada}, score {c.Pontuacao}, note '{c.Nota}'");
+var conversao = CandidaturaService.ConverterParaIdent(new CriarIdentModel { IdCandidatura = ids[0] }, "example", "", 1);
+Console.WriteLine($"Converted to a student: {conversao.Ok}; student by tax number: {CandidaturaService.GetAlunoComNIF("234567890").Value?.Nome}, process {CandidaturaService.GetAlunoComNIF("234567890").Value?.Processo}");
+var excel = CandidaturaService.GetExcel(2027, true).Value;
+Console.WriteLine($"Spreadsheet export: {excel.Length} bytes");
+Console.WriteLine($"Deleted {CandidaturaService.GetSimplesById(ids[1]).Value.Nome}: {CandidaturaService.DeleteCandidatura(ids[1], "example", "", 1).Message}");
+
 var texto = TemplateFormatter.Format("Caro(a) ##NOME##, a referência MB ##REFMB## é para ##ANOLETIVO_DESTINO##.",
     "123 456 789", "Ana Silva", "2027/2028");
 Console.WriteLine("Template: " + texto);
