@@ -68,12 +68,15 @@ var ids = new[] { ("Tiago Costa", "234567890"), ("Marta Costa", "234567891") }.S
         new() { IdPergunta = "df1fdef6-c871-443d-9dc9-c85c7d3f5679", Resposta = a.Item2 },
         new() { IdPergunta = "72f67bdb-7132-4f76-8553-f387bff7c33a", Resposta = "2027/2028" },
         new() { IdPergunta = "e7dee2e8-a1d7-4a5d-9665-6d02e3b41f61", Resposta = "5.º ano" },
+        new() { IdPergunta = "3211ae7e-4561-4795-870b-cd42d962b15a", Resposta = "[\"234567890\"]" },
     }
 }).IdCandidatura).ToList();
 Console.WriteLine($"Applications made from answers: {string.Join(", ", ids.Select(i => CandidaturaService.GetSimplesById(i).Value).Select(c => $"{c.Nome} n.º {c.NumeroDeInscricao} {c.Estado}"))}");
 CandidaturaService.AlterarEstado(new AlterarEstadoModel { IdsCandidaturas = ids, Estado = EstadoCandidaturaEnum.Admitido }, "example", "", 1);
 CandidaturaService.UpdateValidacao(new AlterarValidacaoModel { IdCandidatura = ids[0], Validada = true, Pontuacao = 14 }, "example", "");
 CandidaturaService.UpdateNota(new CandidaturaNotaModel { IdCandidatura = ids[0], Nota = "Entrevista feita" }, "example", "", 1);
+CandidaturaService.UpdateDataPreInscricao(new AlterarDataPreInscricaoModel { IdCandidatura = ids[1], Data = new DateTime(2026, 12, 1) }, "example", "", 1);
+Console.WriteLine($"Siblings already pre-enrolled of {CandidaturaService.GetSimplesById(ids[1]).Value.Nome}: {CandidaturaService.GetIrmaosPreInscritos(ids[1]).Value}");
 foreach (var c in CandidaturaService.GetAll(x => ids.Contains(x.Id)).Value)
     Console.WriteLine($"Application {c.Nome}: {c.Estado}, validated {c.Validada}, score {c.Pontuacao}, note '{c.Nota}'");
 var conversao = CandidaturaService.ConverterParaIdent(new CriarIdentModel { IdCandidatura = ids[0] }, "example", "", 1);
