@@ -9,10 +9,10 @@ namespace galnevex.Services.Candidaturas.Tests
 {
     public class CandidaturaServiceTests : TestDatabase
     {
-        static RespostaPergunta R(string id, string resposta) => new RespostaPergunta { IdPergunta = id, Resposta = resposta };
+        internal static RespostaPergunta R(string id, string resposta) => new RespostaPergunta { IdPergunta = id, Resposta = resposta };
 
         /// <summary>An application made by the library from a guardian's answers.</summary>
-        static int Criar(string nome, string nif)
+        internal static int Criar(string nome, string nif, string email = "")
         {
             var r = CriarCandidaturaService.CriarCandidatura(new RespostasCandidatura
             {
@@ -23,6 +23,7 @@ namespace galnevex.Services.Candidaturas.Tests
                     R("cbbe9b84-758c-4a7d-a4b8-96504e2d7d47", nome),
                     R("df1fdef6-c871-443d-9dc9-c85c7d3f5679", nif),
                     R("2109bb3c-e183-47e3-98aa-9b6fb987be73", "Rui Silva"),
+                    R("a27c3b16-b252-413c-b3fd-625828edaf2b", email),
                     R("72f67bdb-7132-4f76-8553-f387bff7c33a", "2027/2028"),
                     R("e7dee2e8-a1d7-4a5d-9665-6d02e3b41f61", "5.º ano"),
                 }
