@@ -81,6 +81,16 @@ foreach (var c in CandidaturaService.GetAll(x => ids.Contains(x.Id)).Value)
     Console.WriteLine($"Application {c.Nome}: {c.Estado}, validated {c.Validada}, score {c.Pontuacao}, note '{c.Nota}'");
 var conversao = CandidaturaService.ConverterParaIdent(new CriarIdentModel { IdCandidatura = ids[0] }, "example", "", 1);
 Console.WriteLine($"Converted to a student: {conversao.Ok}; student by tax number: {CandidaturaService.GetAlunoComNIF("234567890").Value?.Nome}, process {CandidaturaService.GetAlunoComNIF("234567890").Value?.Processo}");
+var comprovativo = CriarCandidaturaService.GetComprovativoCandidatura(ids[0]).Value;
+Console.WriteLine($"Proof of application: a PDF of {comprovativo.Length} bytes");
+Console.WriteLine($"An application without a tax number: {CriarCandidaturaService.PodeCriarCandidatura("", 0).Message}");
+var renovacaoForm = FormulariosService.GetAllSubFormulariosSimples().First(f => f.SubTipo == SubTipoFormulario.Renovacao);
+var renova = CriarCandidaturaService.SaveRespostasSubFormulario(new RespostasCandidatura
+{
+    AnoLetivo = 2027, IdCandidatura = ids[1], IdFormulario = renovacaoForm.Id, TipoQuestionario = (int)TipoFormulario.SubFormulario,
+    Respostas = new List<RespostaPergunta> { new() { IdPergunta = "a6a3feea-0bf9-43c4-b010-f877b7bad74a", Resposta = "Sim" }, new() { IdPergunta = "72f67bdb-7132-4f76-8553-f387bff7c33a", Resposta = "2028/2029" } }
+});
+Console.WriteLine($"Renewal answered: {renova.Ok}, state {renova.Estado}, school year {CandidaturaService.GetById(ids[1]).AnoLetivoDestino}");
 var excel = CandidaturaService.GetExcel(2027, true).Value;
 Console.WriteLine($"Spreadsheet export: {excel.Length} bytes");
 Console.WriteLine($"Deleted {CandidaturaService.GetSimplesById(ids[1]).Value.Nome}: {CandidaturaService.DeleteCandidatura(ids[1], "example", "", 1).Message}");
