@@ -112,7 +112,8 @@ CREATE TABLE CandidaturasConfig (
     IdsAnosEscolares TEXT,
     ContaEmail TEXT,
     ModoAvancado INTEGER NOT NULL DEFAULT 0,
-    FilhoFuncionarioNaoPaga INTEGER NOT NULL DEFAULT 0
+    FilhoFuncionarioNaoPaga INTEGER NOT NULL DEFAULT 0,
+    FaturacaoProvider INTEGER NOT NULL DEFAULT 0
 );
 
 -- The school's year levels.

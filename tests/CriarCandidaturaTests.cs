@@ -18,7 +18,7 @@ namespace galnevex.Services.Candidaturas.Tests
         {
             using (var db = Open())
             {
-                db.ExecuteSql("insert into CandidaturasConfig (IdsAnosEscolares, ValorPreInscricao, ModoAvancado, ContaEmail) values ('[5]', 25, 1, @conta)",
+                db.ExecuteSql("insert into CandidaturasConfig (IdsAnosEscolares, ValorPreInscricao, ModoAvancado, FaturacaoProvider, ContaEmail) values ('[5]', 25, 1, 1, @conta)",
                     new { conta = $"{{\"ServidorSmtp\":\"127.0.0.1\",\"Porta\":\"{_smtp.Configuration.Port}\",\"Remetente\":\"secretaria@escola.pt\"}}" });
                 db.ExecuteSql("insert into Escola (Id, NomeImpressao, EntidadeMB) values (1, 'Escola', '21432')");
             }
@@ -59,7 +59,7 @@ namespace galnevex.Services.Candidaturas.Tests
             Assert.Equal(2028, CandidaturaService.GetById(id).AnoLetivoDestino);
             using (var db = Open())
                 Assert.Equal((int)EstadoComunicacao.Respondida, db.GetById<InovarDal.IdentOrmModel.CandidaturasComunicacao>(com.Id).Estado);
-            Assert.Contains("21432", _smtp.ReceivedEmail.Last().MessageParts[0].BodyData);
+            Assert.Contains(_smtp.ReceivedEmail, m => m.MessageParts[0].BodyData.Contains("21432"));
         }
 
         [Fact]
@@ -72,6 +72,23 @@ namespace galnevex.Services.Candidaturas.Tests
             Assert.StartsWith("%PDF", texto);
             Assert.Contains("Ana Silva", texto);
             Assert.Contains("123456789", texto);
+        }
+    
+        [Fact]
+        public void FaturarPreInscricao_RegistaOPagamentoEEnviaAFatura()
+        {
+            int id = Criar("Ana Silva", "123456789", "rui@familia.pt");
+            var r = CandidaturasFaturacaoService.FaturarPreInscricao(id, "secretaria", "");
+            Assert.True(r.Ok, r.Message);
+            Assert.Equal(EstadoCandidaturaEnum.PreInscrito, CandidaturaService.GetSimplesById(id).Value.Estado);
+            using (var db = Open())
+                Assert.True(CandidaturasFaturacaoService.PagouPreInscricao(db, id));
+            Assert.Contains(_smtp.ReceivedEmail, m => m.Data.Contains("name=Fatura.pdf"));
+
+            var mb = CandidaturasFaturacaoService.GetReferenciaMB(id, 25m).Value;
+            Assert.Equal(("21432", 9, 25m), (mb.Entidade, mb.Referencia.Length, mb.Valor));
+
+            Assert.Equal("Sem dados para faturar", CandidaturasFaturacaoService.FaturarPreInscricao(id + 100, "secretaria", "").Message);
         }
     }
 }

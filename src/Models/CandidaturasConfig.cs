@@ -13,6 +13,7 @@ namespace galnevex.Services.Candidaturas.Models
         public DateTime? AdmissaoMesDia { get; set; }
         public List<int> IdsAnosEscolares { get; set; }
         public CandidaturasEmailConfig ContaEmail { get; set; }
+        public FaturacaoTipoProvidersEnum FaturacaoProvider { get; set; }
         public List<NamedItem<int>> AnosEscolaresComNome { get; set; }
         /// <summary>
         /// ContaEmail is created here so callers can set SMTP fields without a null check.

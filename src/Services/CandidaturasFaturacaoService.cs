@@ -331,7 +331,7 @@ namespace galnevex.Services.Candidaturas.Services
 
         /// <summary>
         /// Creates a new provider on each call. Sige is chosen when the ColegioDrarafen setting is
-        /// on, otherwise Inovar. Issuing a document and fetching it read that setting separately.
+        /// on, otherwise the provider configured in CandidaturasConfig (none when unset).
         /// </summary>
         private static IFaturacaoProvider GetProvider()
         {
@@ -340,7 +340,12 @@ namespace galnevex.Services.Candidaturas.Services
                 return new FaturacaoProviderSige();
             }
 
-            return new FaturacaoProviderInovar();
+            switch (CandidaturasConfigService.GetConfig().Value.FaturacaoProvider)
+            {
+                case FaturacaoTipoProvidersEnum.Inovar: return new FaturacaoProviderInovar();
+                case FaturacaoTipoProvidersEnum.Sige: return new FaturacaoProviderSige();
+                default: return new FaturacaoProviderNenhum();
+            }
         }
     }
 }
