@@ -68,6 +68,7 @@ var ids = new[] { ("Tiago Costa", "234567890"), ("Marta Costa", "234567891") }.S
         new() { IdPergunta = "df1fdef6-c871-443d-9dc9-c85c7d3f5679", Resposta = a.Item2 },
         new() { IdPergunta = "72f67bdb-7132-4f76-8553-f387bff7c33a", Resposta = "2027/2028" },
         new() { IdPergunta = "e7dee2e8-a1d7-4a5d-9665-6d02e3b41f61", Resposta = "5.º ano" },
+        new() { IdPergunta = "a27c3b16-b252-413c-b3fd-625828edaf2b", Resposta = "familia.costa@exemplo.pt" },
         new() { IdPergunta = "3211ae7e-4561-4795-870b-cd42d962b15a", Resposta = "[\"234567890\"]" },
     }
 }).IdCandidatura).ToList();
@@ -91,6 +92,14 @@ var renova = CriarCandidaturaService.SaveRespostasSubFormulario(new RespostasCan
     Respostas = new List<RespostaPergunta> { new() { IdPergunta = "a6a3feea-0bf9-43c4-b010-f877b7bad74a", Resposta = "Sim" }, new() { IdPergunta = "72f67bdb-7132-4f76-8553-f387bff7c33a", Resposta = "2028/2029" } }
 });
 Console.WriteLine($"Renewal answered: {renova.Ok}, state {renova.Estado}, school year {CandidaturaService.GetById(ids[1]).AnoLetivoDestino}");
+foreach (var provider in Enum.GetValues<FaturacaoTipoProvidersEnum>())
+{
+    using (var db = IdentDataConnection.DBFactory.OpenDbConnection())
+        db.ExecuteSql("update CandidaturasConfig set FaturacaoProvider = @provider, ValorPreInscricao = 25", new { provider = (int)provider });
+    var fatura = CandidaturasFaturacaoService.FaturarPreInscricao(ids[0], "example", "");
+    var mb = CandidaturasFaturacaoService.GetReferenciaMB(ids[0], 25m);
+    Console.WriteLine($"Invoicing through {provider}: {(fatura.Ok ? "invoiced and e-mailed" : fatura.Message)}; ATM reference: {(mb.Ok ? $"{mb.Value.Entidade} {mb.Value.Referencia} {mb.Value.Valor}€" : mb.Message)}");
+}
 var excel = CandidaturaService.GetExcel(2027, true).Value;
 Console.WriteLine($"Spreadsheet export: {excel.Length} bytes");
 Console.WriteLine($"Deleted {CandidaturaService.GetSimplesById(ids[1]).Value.Nome}: {CandidaturaService.DeleteCandidatura(ids[1], "example", "", 1).Message}");

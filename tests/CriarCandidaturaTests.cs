@@ -85,6 +85,10 @@ namespace galnevex.Services.Candidaturas.Tests
                 Assert.True(CandidaturasFaturacaoService.PagouPreInscricao(db, id));
             Assert.Contains(_smtp.ReceivedEmail, m => m.Data.Contains("name=Fatura.pdf"));
 
+            Assert.True(CandidaturasFaturacaoService.MarcarPaga(new CandidaturasDadosPagamento { Id = id, Valor = 25, IdDocumento = 1 }, "secretaria", "").Ok);
+            using (var db = Open())
+                Assert.Equal(2, db.Count<InovarDal.IdentOrmModel.CandidaturasPagamento>(x => x.IdCandidatura == id));
+
             var mb = CandidaturasFaturacaoService.GetReferenciaMB(id, 25m).Value;
             Assert.Equal(("21432", 9, 25m), (mb.Entidade, mb.Referencia.Length, mb.Valor));
 
