@@ -18,7 +18,7 @@ using (var db = IdentDataConnection.DBFactory.OpenDbConnection())
     db.ExecuteSql(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Schema.sql")));
     foreach (var (id, nome) in new[] { (1, "1.º ano"), (5, "5.º ano"), (7, "7.º ano") })
         db.ExecuteSql("insert into AnoEscolar (Id, Nome) values (@id, @nome)", new { id, nome });
-    db.ExecuteSql("insert into CandidaturasConfig (PrazoDiasResponder, ContaEmail) values (5, @conta)",
+    db.ExecuteSql("insert into CandidaturasConfig (PrazoDiasResponder, FaturacaoProvider, ContaEmail) values (5, 1, @conta)",
         new { conta = $"{{\"ServidorSmtp\":\"127.0.0.1\",\"Porta\":\"{smtp.Configuration.Port}\",\"Remetente\":\"secretaria@escola.pt\"}}" });
     db.ExecuteSql("insert into Escola (Id, NomeImpressao, EntidadeMB) values (1, 'Escola Básica do Exemplo', '21432')");
     Console.WriteLine("Database created: " + file);
@@ -37,7 +37,7 @@ foreach (var tipo in Enum.GetValues<TemplateEmailTipo>())
 {
     var t = CandidaturasTemplatesService.GetByTipo(tipo);
     if (t != null)
-        Console.WriteLine($"Template {tipo}: {t.Assunto}\n  " + CandidaturasTemplatesService.Format(t.Texto, aluna, refMB, true, 25m, 5, 10).Replace("\n", "\n  "));
+        Console.WriteLine($"Template {tipo}: {t.Assunto}: " + System.Text.RegularExpressions.Regex.Replace(CandidaturasTemplatesService.Format(t.Texto, aluna, refMB, true, 25m, 5, 10), @"<[^>]+>|\s+", " "));
 }
 
 foreach (var f in FormulariosService.GetAllSubFormulariosSimples())
@@ -100,8 +100,22 @@ foreach (var provider in Enum.GetValues<FaturacaoTipoProvidersEnum>())
     var mb = CandidaturasFaturacaoService.GetReferenciaMB(ids[0], 25m);
     Console.WriteLine($"Invoicing through {provider}: {(fatura.Ok ? "invoiced and e-mailed" : fatura.Message)}; ATM reference: {(mb.Ok ? $"{mb.Value.Entidade} {mb.Value.Referencia} {mb.Value.Valor}€" : mb.Message)}");
 }
+var idFormulario = CandidaturaService.GetFormulariosCandidatura(ids[0]).First().Id;
+CandidaturasPontuacaoService.SavePontuacao(new QPontuacaoCandidatura { IdCandidatura = ids[0], Perguntas = new List<QPerguntaPontuacao>
+{
+    new() { IdFormulario = idFormulario, IdPergunta = "cbbe9b84-758c-4a7d-a4b8-96504e2d7d47", Pontuacao = 6, Validada = true },
+    new() { IdFormulario = idFormulario, IdPergunta = "df1fdef6-c871-443d-9dc9-c85c7d3f5679", Pontuacao = 8.5, Validada = true },
+} }, "juri", "");
+Console.WriteLine($"Scoring: {CandidaturasPontuacaoService.GetCandidaturasAvaliar(2027).Value.Count} applications to score in 2027; total of Tiago Costa {CandidaturasPontuacaoService.GetPontuacoesAtuais(ids).GetValueOrDefault(ids[0])}");
+Console.WriteLine($"Management: school years {string.Join(", ", GestaoService.GetAnosLetivosDestino().Value)}; applications for 2027: {GestaoService.GetCandidaturas(2027).Value.Count}; awaiting payment within the deadline: {string.Join(", ", GestaoService.GetCandidaturasPorPagar().Value.Select(c => c.Nome))}");
+using (var db = IdentDataConnection.DBFactory.OpenDbConnection())
+    db.ExecuteSql("update CandidaturasConfig set ModoAvancado = 1; update candidatura set DataAlteracaoEstado = @data where Id = @id", new { data = DateTime.Now.AddDays(-20), id = ids[1] });
+CandidaturasManutencaoService.ServicoManutencaoCandidaturas();
+Thread.Sleep(2000);
+Console.WriteLine($"Maintenance: {CandidaturaService.GetSimplesById(ids[1]).Value.Nome}, unpaid for 20 days, is now {CandidaturaService.GetSimplesById(ids[1]).Value.Estado}");
 var excel = CandidaturaService.GetExcel(2027, true).Value;
-Console.WriteLine($"Spreadsheet export: {excel.Length} bytes");
+using (var book = new ClosedXML.Excel.XLWorkbook(new MemoryStream(excel)))
+    Console.WriteLine($"Spreadsheet export: {excel.Length} bytes; first rows: " + string.Join(" | ", book.Worksheet(1).RowsUsed().Take(4).Select(r => string.Join(";", r.CellsUsed().Take(6).Select(c => c.GetString())))));
 Console.WriteLine($"Deleted {CandidaturaService.GetSimplesById(ids[1]).Value.Nome}: {CandidaturaService.DeleteCandidatura(ids[1], "example", "", 1).Message}");
 
 var texto = TemplateFormatter.Format("Caro(a) ##NOME##, a referência MB ##REFMB## é para ##ANOLETIVO_DESTINO##.",
