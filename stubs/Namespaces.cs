@@ -1,13 +1,8 @@
 
 namespace InovarDal.IdentModel { class _n { } }
-namespace ServiceStack.OrmLite { class _n { } }
 namespace ServiceStack.OrmLite.Dapper { class _n { } }
-namespace InovarServices { class _n { } }
-namespace InovarServices.EnsinoBasico { class _n { } }
 namespace InovarServices.EnsinoBasico.Dto { class _n { } }
-namespace InovarServices.DALDTOs { public class DTOAnexoEmail { public string Nome { get; set; } public byte[] Conteudo { get; set; } } }
 namespace InovarServices.Extensions { class _n { } }
-namespace InovarServices.API.SIGEWeb.Models { class _n { } }
 namespace InovarServices.API.SIGEWeb.Services { class _n { } }
 namespace InovarMais.Core { class _n { } }
 namespace InovarMais.Core.Extensions.Standard { class _n { } }

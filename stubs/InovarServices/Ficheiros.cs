@@ -1,6 +1,7 @@
 // Stand-in for the maker's file store (InovarServices.FileManagerService): the files attached to
 // applications, kept in the folder named by the CANDIDATURAS_FICHEIROS setting (by default
-// "ficheiros" under the system's temporary folder), one file per id.
+// "ficheiros" under the system's temporary folder), one file per id; and the maker's e-mail attachment
+// (InovarServices.DALDTOs.DTOAnexoEmail).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,5 +53,14 @@ namespace InovarServices
     {
         public static bool TemProfissional(bool recarregar)
             => string.Equals(Environment.GetEnvironmentVariable("TemProfissional"), "true", StringComparison.OrdinalIgnoreCase);
+    }
+}
+
+namespace InovarServices.DALDTOs
+{
+    public class DTOAnexoEmail
+    {
+        public string Nome { get; set; }
+        public byte[] Conteudo { get; set; }
     }
 }
