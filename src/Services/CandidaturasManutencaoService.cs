@@ -24,6 +24,10 @@ namespace galnevex.Services.Candidaturas.Services
 {
     public class CandidaturasManutencaoService
     {
+        /// <summary>
+        /// Runs only in advanced mode. The work is started in a fire-and-forget task, so the caller
+        /// never waits and never sees any error from it.
+        /// </summary>
         public static void ServicoManutencaoCandidaturas()
         {
             
@@ -49,6 +53,9 @@ namespace galnevex.Services.Candidaturas.Services
             }
         }
 
+        /// <summary>
+        /// Anula candidaturas a aguardar pagamento há mais dias úteis do que o prazo existente na config.
+        /// </summary>
         private static void TratamentoCandidaturasForaPrazoPagamento()
         {
 

@@ -24,7 +24,7 @@ using System.Linq;
 
 namespace galnevex.Services.Candidaturas.Services
 {
-    public class CandidaturasPontuacaoService
+    public partial class CandidaturasPontuacaoService
     {
         public static Result<List<int>> GetAnosLetivosDestino()
         {
@@ -40,53 +40,9 @@ namespace galnevex.Services.Candidaturas.Services
         }
 
 
-        public static Result<List<CandidaturaModel>> GetCandidaturasAvaliar(int anoLetivoDestino)
-        {
-            try
-            {
-                var results = new List<CandidaturaModel>();
-                var candidaturasResult = CandidaturaService.GetAll(x => x.AnoLetivoDestino == anoLetivoDestino);
-                // When the year has no applications, this returns an empty successful list without
-                // loading the school year names.
-                if (!candidaturasResult.Value.Any())
-                {
-                    return Result<List<CandidaturaModel>>.FromOk(results);
-                }
-
-                // Maps each school year id to its name. A duplicate id makes ToDictionary throw,
-                // and the catch below turns that into an error result with an empty message.
-                var anosEscolares = CandidaturasConfigService.GetAllAnos().ToDictionary(x => x.Id, z => z.Name);
-                foreach (var item in candidaturasResult.Value)
-                {
-                    // Copies the fields used for scoring into a new model. The school year name is
-                    // looked up with an empty string as the default when the id is not in the map.
-                    var result = new CandidaturaModel
-                    {
-                        Id = item.Id,
-                        Data = item.Data,
-                        NumeroDeInscricao = item.NumeroDeInscricao,
-                        Nome = item.Nome,
-                        AnoEscolarDestino = item.AnoEscolarDestino,
-                        AnoLetivoDestino = item.AnoLetivoDestino,
-                        Estado = item.Estado,
-                        DataNascimento = item.DataNascimento,
-
-                        AnoEscolarDestinoNome = anosEscolares.Try(item.AnoEscolarDestino, ""),
-                        Validada = item.Validada,
-                        Pontuacao = item.Pontuacao
-                    };
-
-                    results.Add(result);
-                }
-
-                return Result<List<CandidaturaModel>>.FromOk(results);
-            }
-            catch
-            {
-                return Result<List<CandidaturaModel>>.FromError("");
-            }
-        }
-
+        /// <summary>
+        /// Carrega os questionários com respostas e pontuação
+        /// </summary>
         public static Result<List<QuestionarioComRespostas>> GetQuestionarios(int idCandidatura)
         {
             var result = new List<QuestionarioComRespostas>();
@@ -154,6 +110,9 @@ namespace galnevex.Services.Candidaturas.Services
         }
 
 
+        /// <summary>
+        /// Guarda os pontos e estado (validada) na tabela de respostas e candidatura
+        /// </summary>
         public static Result SavePontuacao(QPontuacaoCandidatura model, string user, string ip)
         {
             // This is built outside the try, so a failure here propagates instead of becoming an
