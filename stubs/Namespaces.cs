@@ -4,7 +4,6 @@ namespace ServiceStack.OrmLite.Dapper { class _n { } }
 namespace InovarServices.EnsinoBasico.Dto { class _n { } }
 namespace InovarServices.Extensions { class _n { } }
 namespace InovarServices.API.SIGEWeb.Services { class _n { } }
-namespace InovarMais.Core { class _n { } }
 namespace InovarMais.Core.Extensions.Standard { class _n { } }
 namespace InovarProfissionalDAL.Objects { class _n { } }
 namespace InovarProfissionalDAL.JsonClasses { class _n { } }
