@@ -58,20 +58,21 @@ foreach (var c in ComunicacoesService.GetComunicacoes().Value)
 var achadas = ComunicacoesService.ComunicacoesPesquisa(new ComunicacaoPesquisa { IdFormulario = ComunicacoesService.GetComunicacoes().Value.First(c => c.IdFormulario != null).IdFormulario.Value, IdPergunta = "q-escola", Texto = "Ponte" }).Value;
 Console.WriteLine($"Communications whose answer holds 'Ponte': {achadas.Count}");
 
-var ids = new[] { ("Tiago Costa", "234567890"), ("Marta Costa", "234567891") }.Select(a => CriarCandidaturaService.CriarCandidatura(new RespostasCandidatura
+ResponderFormularioResult Criar(string nome, string nif) => CriarCandidaturaService.CriarCandidatura(new RespostasCandidatura
 {
     AnoLetivo = 2026,
     IdFormulario = FormulariosService.GetPreInscricao().Value.IdFormulario,
     Respostas = new List<RespostaPergunta>
     {
-        new() { IdPergunta = "cbbe9b84-758c-4a7d-a4b8-96504e2d7d47", Resposta = a.Item1 },
-        new() { IdPergunta = "df1fdef6-c871-443d-9dc9-c85c7d3f5679", Resposta = a.Item2 },
+        new() { IdPergunta = "cbbe9b84-758c-4a7d-a4b8-96504e2d7d47", Resposta = nome },
+        new() { IdPergunta = "df1fdef6-c871-443d-9dc9-c85c7d3f5679", Resposta = nif },
         new() { IdPergunta = "72f67bdb-7132-4f76-8553-f387bff7c33a", Resposta = "2027/2028" },
         new() { IdPergunta = "e7dee2e8-a1d7-4a5d-9665-6d02e3b41f61", Resposta = "5.º ano" },
         new() { IdPergunta = "a27c3b16-b252-413c-b3fd-625828edaf2b", Resposta = "familia.costa@exemplo.pt" },
         new() { IdPergunta = "3211ae7e-4561-4795-870b-cd42d962b15a", Resposta = "[\"234567890\"]" },
     }
-}).IdCandidatura).ToList();
+});
+var ids = new[] { Criar("Tiago Costa", "234567890"), Criar("Marta Costa", "234567891") }.Select(r => r.IdCandidatura).ToList();
 Console.WriteLine($"Applications made from answers: {string.Join(", ", ids.Select(i => CandidaturaService.GetSimplesById(i).Value).Select(c => $"{c.Nome} n.º {c.NumeroDeInscricao} {c.Estado}"))}");
 CandidaturaService.AlterarEstado(new AlterarEstadoModel { IdsCandidaturas = ids, Estado = EstadoCandidaturaEnum.Admitido }, "example", "", 1);
 CandidaturaService.UpdateValidacao(new AlterarValidacaoModel { IdCandidatura = ids[0], Validada = true, Pontuacao = 14 }, "example", "");
@@ -84,7 +85,8 @@ var conversao = CandidaturaService.ConverterParaIdent(new CriarIdentModel { IdCa
 Console.WriteLine($"Converted to a student: {conversao.Ok}; student by tax number: {CandidaturaService.GetAlunoComNIF("234567890").Value?.Nome}, process {CandidaturaService.GetAlunoComNIF("234567890").Value?.Processo}");
 var comprovativo = CriarCandidaturaService.GetComprovativoCandidatura(ids[0]).Value;
 Console.WriteLine($"Proof of application: a PDF of {comprovativo.Length} bytes");
-Console.WriteLine($"An application without a tax number: {CriarCandidaturaService.PodeCriarCandidatura("", 0).Message}");
+var recusada = Criar("Rita Costa", "");
+Console.WriteLine($"An application whose tax number answer is empty: created {recusada.Ok}, {recusada.Message}");
 var renovacaoForm = FormulariosService.GetAllSubFormulariosSimples().First(f => f.SubTipo == SubTipoFormulario.Renovacao);
 var renova = CriarCandidaturaService.SaveRespostasSubFormulario(new RespostasCandidatura
 {
