@@ -50,8 +50,7 @@ CREATE TABLE CandidaturasComunicacao (
     IdFormulario INTEGER,
     Assunto TEXT,
     DataEnvio TEXT NOT NULL,
-    Estado INTEGER NOT NULL DEFAULT 0,
-    ModifiedBy TEXT, ModifiedOn TEXT
+    Estado INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE CandidaturasComunicacaoTemplate (

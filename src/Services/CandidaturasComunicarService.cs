@@ -1,6 +1,5 @@
 using galnevex.Services.Candidaturas.Entities;
 using galnevex.Services.Candidaturas.Enums;
-using galnevex.Services.Candidaturas.Helpers;
 using galnevex.Services.Candidaturas.Models;
 using galnevex.Services.Responses;
 using InovarDal;
@@ -58,13 +57,6 @@ namespace galnevex.Services.Candidaturas.Services
         internal static void SetEstadoComunicacao(IDbConnection db, int idComunicacao, EstadoComunicacao estado)
         {
             db.UpdateOnly(new CandidaturasComunicacao { Estado = (int)estado }, x => x.Estado, x => x.Id == idComunicacao);
-        }
-
-        /// <summary>Also records who changed the state, and when.</summary>
-        internal static void SetEstadoComunicacao(IDbConnection db, int idComunicacao, EstadoComunicacao estado, string user, string ip)
-        {
-            var com = new CandidaturasComunicacao { Estado = (int)estado, ModifiedBy = CandidaturasHelper.BuildUser(user, ip), ModifiedOn = DateTime.Now };
-            db.UpdateOnly(com, x => new { x.Estado, x.ModifiedBy, x.ModifiedOn }, x => x.Id == idComunicacao);
         }
 
         private static Result TrySend(Candidatura c, TemplateEmailTipo tipo, CandidaturasConfig config, bool comRefMB, DTOAnexoEmail anexo)

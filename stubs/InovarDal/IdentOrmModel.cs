@@ -66,8 +66,6 @@ namespace InovarDal.IdentOrmModel
         public string Assunto { get; set; }
         public DateTime DataEnvio { get; set; }
         public int Estado { get; set; }
-        public string ModifiedBy { get; set; }
-        public DateTime? ModifiedOn { get; set; }
     }
 
     public class CandidaturasComunicacaoTemplate

@@ -11,7 +11,6 @@ namespace ServiceStack.OrmLite
     {
         readonly SqlTranslator _tr = new SqlTranslator { Qualify = true };
         readonly List<string> _columns = new List<string>(), _joins = new List<string>(), _where = new List<string>();
-        readonly List<string> _orderBy = new List<string>();
 
         public JoinSqlBuilder<TNew, TBase> Join<TSource, TDest>(Expression<Func<TSource, object>> sourceColumn, Expression<Func<TDest, object>> destColumn)
             => AddJoin("INNER JOIN", sourceColumn, destColumn);
@@ -47,25 +46,12 @@ namespace ServiceStack.OrmLite
 
         public JoinSqlBuilder<TNew, TBase> And<T>(Expression<Func<T, bool>> predicate) => Where(predicate);
 
-        public JoinSqlBuilder<TNew, TBase> OrderBy<T>(Expression<Func<T, object>> column)
-        {
-            _orderBy.Add(_tr.Where(column));
-            return this;
-        }
-
-        public JoinSqlBuilder<TNew, TBase> OrderByDescending<T>(Expression<Func<T, object>> column)
-        {
-            _orderBy.Add(_tr.Where(column) + " DESC");
-            return this;
-        }
-
         public string ToSql()
         {
             var table = SqlTranslator.Col(SqlTranslator.Table(typeof(TBase)));
             var sql = "SELECT " + (_columns.Count > 0 ? string.Join(", ", _columns) : table + ".*") + " FROM " + table
                 + (_joins.Count > 0 ? " " + string.Join(" ", _joins) : "")
-                + (_where.Count > 0 ? " WHERE " + string.Join(" AND ", _where) : "")
-                + (_orderBy.Count > 0 ? " ORDER BY " + string.Join(", ", _orderBy) : "");
+                + (_where.Count > 0 ? " WHERE " + string.Join(" AND ", _where) : "");
             return OrmLiteExtensions.Remember(sql, _tr.Params);
         }
     }
