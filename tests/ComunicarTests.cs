@@ -18,7 +18,7 @@ namespace galnevex.Services.Candidaturas.Tests
         {
             using (var db = Open())
                 db.ExecuteSql("insert into CandidaturasConfig (ContaEmail) values (@conta)",
-                    new { conta = $"{{\"ServidorSmtp\":\"127.0.0.1\",\"Porta\":\"{_smtp.Configuration.Port}\",\"Remetente\":\"secretaria@escola.pt\"}}" });
+                    new { conta = ContaEmail(_smtp.Configuration.Port) });
             DefaultsService.CheckCreateDefaults(true);
         }
 

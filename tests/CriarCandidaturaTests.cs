@@ -19,7 +19,7 @@ namespace galnevex.Services.Candidaturas.Tests
             using (var db = Open())
             {
                 db.ExecuteSql("insert into CandidaturasConfig (IdsAnosEscolares, ValorPreInscricao, ModoAvancado, FaturacaoProvider, ContaEmail) values ('[5]', 25, 1, 1, @conta)",
-                    new { conta = $"{{\"ServidorSmtp\":\"127.0.0.1\",\"Porta\":\"{_smtp.Configuration.Port}\",\"Remetente\":\"secretaria@escola.pt\"}}" });
+                    new { conta = ContaEmail(_smtp.Configuration.Port) });
                 db.ExecuteSql("insert into Escola (Id, NomeImpressao, EntidadeMB) values (1, 'Escola', '21432')");
             }
             DefaultsService.CheckCreateDefaults(true);

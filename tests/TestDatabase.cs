@@ -25,5 +25,9 @@ namespace galnevex.Services.Candidaturas.Tests
         }
 
         protected static IDbConnection Open() => IdentDataConnection.DBFactory.OpenDbConnection();
+
+        /// <summary>The SMTP account of the configuration, pointed at the local mail server on that port.</summary>
+        protected static string ContaEmail(int porta)
+            => $"{{\"ServidorSmtp\":\"127.0.0.1\",\"Porta\":\"{porta}\",\"Remetente\":\"secretaria@escola.pt\"}}";
     }
 }

@@ -37,7 +37,7 @@ namespace InovarServices
     {
         public ConfigInovarAlunosManager(AppItem app) { }
 
-        static bool Setting(string name) => string.Equals(Environment.GetEnvironmentVariable(name), "true", StringComparison.OrdinalIgnoreCase);
+        internal static bool Setting(string name) => string.Equals(Environment.GetEnvironmentVariable(name), "true", StringComparison.OrdinalIgnoreCase);
 
         public bool ColegioDrarafen() => Setting("ColegioDrarafen");
 

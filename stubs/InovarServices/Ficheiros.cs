@@ -52,7 +52,7 @@ namespace InovarServices
     public static class SubSistema
     {
         public static bool TemProfissional(bool recarregar)
-            => string.Equals(Environment.GetEnvironmentVariable("TemProfissional"), "true", StringComparison.OrdinalIgnoreCase);
+            => ConfigInovarAlunosManager.Setting("TemProfissional");
     }
 }
 

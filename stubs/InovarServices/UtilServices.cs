@@ -45,7 +45,7 @@ namespace InovarServices.EnsinoBasico
 
         /// <summary>The whole number in the value, or 0 when it holds none.</summary>
         public static int CInteger(object value)
-            => int.TryParse(Convert.ToString(value)?.Trim(), out var n) ? n : 0;
+            => InovarMais.Core.Extensions.StringExtensions.ToInt(Convert.ToString(value));
     }
 }
 
