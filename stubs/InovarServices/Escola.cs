@@ -27,7 +27,7 @@ namespace InovarServices.GLOBAL_
 
 namespace InovarServices
 {
-    public enum AppItem { InovarAlunos, CandidaturasWeb, GlobalServices, Identity }
+    public enum AppItem { InovarAlunos, CandidaturasWeb, Identity }
 
     /// <summary>
     /// School-specific switches. Each is a setting of the same name in the environment, set to

@@ -28,9 +28,7 @@ namespace Relatorios.Alunos
 
         public byte[] Export(DownloadContentType tipo)
         {
-            var html = _formula?.Content ?? "";
-            if (tipo != DownloadContentType.Pdf) return Encoding.UTF8.GetBytes(html);
-            var texto = Regex.Replace(html, @"<(br|/div|/p|/tr|/h\d|/li)[^>]*>", "\n", RegexOptions.IgnoreCase);
+            var texto = Regex.Replace(_formula?.Content ?? "", @"<(br|/div|/p|/tr|/h\d|/li)[^>]*>", "\n", RegexOptions.IgnoreCase);
             texto = WebUtility.HtmlDecode(Regex.Replace(texto, "<[^>]+>", ""));
             var linhas = texto.Split('\n').Select(l => Regex.Replace(l, @"\s+", " ").Trim()).Where(l => l.Length > 0).ToList();
             return Pdf(linhas);
@@ -91,5 +89,5 @@ namespace InovarProfissionalDAL.DAL
 
 namespace InovarMais.Core.Shared
 {
-    public enum DownloadContentType { Pdf, Html }
+    public enum DownloadContentType { Pdf }
 }
