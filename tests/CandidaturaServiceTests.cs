@@ -70,14 +70,19 @@ namespace galnevex.Services.Candidaturas.Tests
             Assert.False(CandidaturaService.DeleteCandidatura(id + 1, "secretaria", "", 1).Ok);
         }
 
-        [Fact]
-        public void ConverterParaIdent_CriaOAlunoComONif()
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        public void ConverterParaIdent_CriaOAlunoComONif(int modoAvancado)
         {
+            using (var db = Open())
+                db.ExecuteSql("update CandidaturasConfig set ModoAvancado = @modoAvancado", new { modoAvancado });
             int id = Criar("Ana Silva", "123456789");
             Assert.True(CandidaturaService.ConverterParaIdent(new CriarIdentModel { IdCandidatura = id, Processo = 7 }, "secretaria", "", 1).Ok);
             var aluno = CandidaturaService.GetAlunoComNIF("123456789").Value;
             Assert.Equal(("Ana Silva", 1), (aluno.Nome, aluno.Processo));
-            Assert.True(CandidaturaService.GetById(id).NaIdentificacao);
+            var m = Assert.Single(CandidaturaService.GetAll(x => x.Id == id).Value);
+            Assert.Equal((true, modoAvancado == 1), (m.NaIdentificacao, m.Estado == EstadoCandidaturaEnum.Matriculado));
         }
 
         [Fact]

@@ -1244,6 +1244,7 @@ namespace galnevex.Services.Candidaturas.Services
 
                 //atualizar na identificação para não aparecer na lista nos próximos pedidos de atualização
                 IdentDataConnection.UpdateOnly(new Candidatura() { NaIdentificacao = true }, x => x.NaIdentificacao, x => x.Id == c.Candidatura.Id);
+                c.Candidatura.NaIdentificacao = true;
 
                 // In advanced mode the candidature also moves to Matriculado through
                 // UpdateCandidatura, which writes a history record, on a separately opened
