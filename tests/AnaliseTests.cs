@@ -12,14 +12,14 @@ namespace galnevex.Services.Candidaturas.Tests
             new Candidatura { Data = data, AnoLetivoDestino = 2027, AnoEscolarDestino = anoEscolar, Estado = (int)estado, Nome = "Aluno" };
 
         [Fact]
-        public void GetGeral_CountsByDateAndYearLeavingOutCancelled()
+        public void GetGeral_CountsByRegistrationYearAndSchoolYearLeavingOutCancelled()
         {
             var dia = new DateTime(2027, 3, 1);
             using (var db = Open())
             {
                 db.Save(Nova(dia, 5, EstadoCandidaturaEnum.Admitido), "secretaria");
                 db.Save(Nova(dia, 5, EstadoCandidaturaEnum.Desistiu), "secretaria");
-                db.Save(Nova(dia, 5, EstadoCandidaturaEnum.PreInscrito), "secretaria");
+                db.Save(Nova(dia.AddDays(1), 5, EstadoCandidaturaEnum.PreInscrito), "secretaria");
                 db.Save(Nova(dia, 5, EstadoCandidaturaEnum.Anulada), "secretaria");
                 db.Save(Nova(dia.AddDays(40), 7, EstadoCandidaturaEnum.Admitido), "secretaria");
             }

@@ -1,5 +1,6 @@
 using galnevex.Services.Candidaturas.Enums;
 using galnevex.Services.Candidaturas.Models;
+using galnevex.Services.Candidaturas.PerguntasBuilder;
 using galnevex.Services.Candidaturas.Services;
 using InovarDal;
 using ServiceStack.OrmLite;
@@ -12,7 +13,7 @@ namespace galnevex.Services.Candidaturas.Tests
         internal static RespostaPergunta R(string id, string resposta) => new RespostaPergunta { IdPergunta = id, Resposta = resposta };
 
         /// <summary>An application made by the library from a guardian's answers.</summary>
-        internal static int Criar(string nome, string nif, string email = "")
+        internal static int Criar(string nome, string nif, string email = "", params RespostaPergunta[] outras)
         {
             var r = CriarCandidaturaService.CriarCandidatura(new RespostasCandidatura
             {
@@ -26,7 +27,7 @@ namespace galnevex.Services.Candidaturas.Tests
                     R("a27c3b16-b252-413c-b3fd-625828edaf2b", email),
                     R("72f67bdb-7132-4f76-8553-f387bff7c33a", "2027/2028"),
                     R("e7dee2e8-a1d7-4a5d-9665-6d02e3b41f61", "5.º ano"),
-                }
+                }.Concat(outras).ToList()
             });
             Assert.True(r.Ok, r.Message);
             return r.IdCandidatura;
@@ -77,10 +78,12 @@ namespace galnevex.Services.Candidaturas.Tests
         {
             using (var db = Open())
                 db.ExecuteSql("update CandidaturasConfig set ModoAvancado = @modoAvancado", new { modoAvancado });
-            int id = Criar("Ana Silva", "123456789");
+            int id = Criar("Ana Silva", "123456789", "", R(PerguntasMae.CodigoPostal, "4700-001 Braga"), R(PerguntasPai.CodigoPostal, "4800-002 Guimarães"));
             Assert.True(CandidaturaService.ConverterParaIdent(new CriarIdentModel { IdCandidatura = id, Processo = 7 }, "secretaria", "", 1).Ok);
             var aluno = CandidaturaService.GetAlunoComNIF("123456789").Value;
             Assert.Equal(("Ana Silva", 1), (aluno.Nome, aluno.Processo));
+            var gravado = new InovarDal.DALIDENT.IdentAluno(aluno.IdAluno);
+            Assert.Equal(("4700", "Braga", "4800", "002", "Guimarães"), (gravado.CP4Mae, gravado.CPLocalidadeMae, gravado.CP4Pai, gravado.CP3Pai, gravado.CPLocalidadePai));
             var m = Assert.Single(CandidaturaService.GetAll(x => x.Id == id).Value);
             Assert.Equal((true, modoAvancado == 1), (m.NaIdentificacao, m.Estado == EstadoCandidaturaEnum.Matriculado));
         }

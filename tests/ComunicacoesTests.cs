@@ -39,6 +39,7 @@ namespace galnevex.Services.Candidaturas.Tests
             var r = FormulariosService.GetDadosParaResponderPreInscricao();
             Assert.False(r.Ok);
             Assert.Equal(Resources.Traducao.RI_FormularioNaoEncontrado, r.Message);
+            Assert.Equal(Resources.Traducao.RI_FormularioNaoEncontrado, FormulariosService.GetDadosParaResponderByComunicacao(99).Message);
             Assert.True(DefaultsService.CheckCreateDefaults(false).Ok);
             using (var db = Open()) db.ExecuteSql("insert into Escola (Id, NomeImpressao) values (1, 'Escola')");
             var dados = FormulariosService.GetDadosParaResponderPreInscricao();

@@ -1,6 +1,7 @@
 using galnevex.Services.Candidaturas.Helpers;
 using InovarDal.IdentOrmModel;
 using InovarDal.QuestionariosCommonObjects;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace galnevex.Services.Candidaturas.Tests
@@ -44,6 +45,23 @@ namespace galnevex.Services.Candidaturas.Tests
 
             filha.Ativo = false;
             Assert.False(Respostas("pai", "Não").ShowPergunta(filha, todas, true));
+        }
+
+        [Fact]
+        public void GetPontuacao_Multi_SumsTheStoredScore()
+        {
+            var r = new RespostasHelper(new List<CandidaturaResposta> { new CandidaturaResposta { IdPergunta = "p", Pontuacao = 3.5 } });
+            Assert.Equal(3.5, r.GetPontuacao("p", true));
+            Assert.Null(r.GetPontuacao("outra", true));
+        }
+
+        [Fact]
+        public void PreInscricaoDefault_BuiltConcurrently_IsAlwaysTheSameForm()
+        {
+            var esperado = JsonConvert.SerializeObject(FormularioBasicBuilder.QuestionarioPreInscricaoDefault());
+            var feitos = new System.Collections.Concurrent.ConcurrentBag<string>();
+            Parallel.For(0, 500, _ => feitos.Add(JsonConvert.SerializeObject(FormularioBasicBuilder.QuestionarioPreInscricaoDefault())));
+            Assert.All(feitos, json => Assert.Equal(esperado, json));
         }
     }
 }

@@ -1,6 +1,7 @@
 using galnevex.Services.Candidaturas.Enums;
 using galnevex.Services.Candidaturas.Services;
 using InovarDal.IdentOrmModel;
+using ServiceStack.OrmLite;
 using Xunit;
 
 namespace galnevex.Services.Candidaturas.Tests
@@ -13,6 +14,14 @@ namespace galnevex.Services.Candidaturas.Tests
             Assert.True(DefaultsService.CheckCreateDefaults(true).Ok);
             Assert.True(DefaultsService.CheckCreateDefaults(true).Ok);
             Assert.Equal(2, CandidaturasTemplatesService.GetAll(false).Value.Count);
+
+            using (var db = Open())
+            {
+                db.ExecuteSql("delete from CandidaturasComunicacaoTemplate where Tipo = @tipo", new { tipo = (int)TemplateEmailTipo.SemVaga });
+                Assert.True(DefaultsService.CheckCreateDefaults(true).Ok);
+                var idRenovacao = db.SqlScalar<int>("select Id from CandidaturasConfigFormulario where SubTipo = @subTipo", new { subTipo = (int)SubTipoFormulario.Renovacao });
+                Assert.Equal(idRenovacao, CandidaturasTemplatesService.GetByTipo(TemplateEmailTipo.SemVaga).IdFormulario);
+            }
 
             var t = CandidaturasTemplatesService.GetByTipo(TemplateEmailTipo.FaltaDePagamento);
             var c = new Candidatura { Nome = "Ana <Silva>", NomeEE = "Rui", AnoLetivoDestino = 2027, AnoEscolarDestino = 5 };

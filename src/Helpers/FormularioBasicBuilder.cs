@@ -50,25 +50,33 @@ namespace galnevex.Services.Candidaturas.Helpers
         /// </summary>
         private static string _seccao = "";
 
+        /// <summary>
+        /// Held for a whole build, so two builds never share the static fields above.
+        /// </summary>
+        private static readonly object _lock = new object();
+
         internal static Questionario QuestionarioPreInscricaoDefault()
         {
+            lock (_lock)
+            {
 
-            // Sections are built in this order on purpose. Each GetPerguntas* method overwrites
-            // the shared static ID_* fields, and any field a method leaves unset keeps the value
-            // from the section built just before it. Reordering these calls can change which
-            // identifiers a later section receives.
-            Questionario questionario = new Questionario() { ID = DEFAULT_ID_QUESTIONARIO, Titulo = "Pré-inscrição" };
-            questionario.Seccoes.Add(new QSeccao() { Nome = "Candidato", Ordem = 1, Perguntas = GetPerguntasCandidato() });
-            questionario.Seccoes.Add(new QSeccao() { Nome = "Mãe", Ordem = 2, Perguntas = GetPerguntasMae() });
-            questionario.Seccoes.Add(new QSeccao() { Nome = "Pai", Ordem = 3, Perguntas = GetPerguntasPai() });
-            questionario.Seccoes.Add(new QSeccao() { Nome = "Encarregado de educação", Ordem = 4, Perguntas = GetPerguntasEE() });
-            questionario.Seccoes.Add(new QSeccao() { Nome = "Dados Escolares", Ordem = 5, Perguntas = GetPerguntasEscolares() });
+                // Sections are built in this order on purpose. Each GetPerguntas* method overwrites
+                // the shared static ID_* fields, and any field a method leaves unset keeps the value
+                // from the section built just before it. Reordering these calls can change which
+                // identifiers a later section receives.
+                Questionario questionario = new Questionario() { ID = DEFAULT_ID_QUESTIONARIO, Titulo = "Pré-inscrição" };
+                questionario.Seccoes.Add(new QSeccao() { Nome = "Candidato", Ordem = 1, Perguntas = GetPerguntasCandidato() });
+                questionario.Seccoes.Add(new QSeccao() { Nome = "Mãe", Ordem = 2, Perguntas = GetPerguntasMae() });
+                questionario.Seccoes.Add(new QSeccao() { Nome = "Pai", Ordem = 3, Perguntas = GetPerguntasPai() });
+                questionario.Seccoes.Add(new QSeccao() { Nome = "Encarregado de educação", Ordem = 4, Perguntas = GetPerguntasEE() });
+                questionario.Seccoes.Add(new QSeccao() { Nome = "Dados Escolares", Ordem = 5, Perguntas = GetPerguntasEscolares() });
 
-            // This runs only after every section has been built, so it sees the final set of
-            // questions, including those inserted after GetPerguntasBase.
-            FormularioBuilder.SetMaxLength(questionario.GetPerguntas());
+                // This runs only after every section has been built, so it sees the final set of
+                // questions, including those inserted after GetPerguntasBase.
+                FormularioBuilder.SetMaxLength(questionario.GetPerguntas());
 
-            return questionario;
+                return questionario;
+            }
         }
         
         /// <summary>

@@ -86,8 +86,7 @@ namespace galnevex.Services.Candidaturas.Helpers
                 return null;
 
             var pontuacoes = GetPontuacoes(idPergunta);
-            // Nulls are skipped in the sum, so [1.5, null, 2] gives 3.5; a list with no values
-            // gives null rather than 0.
+            // Nulls are skipped in the sum; a list with no values gives null rather than 0.
             if (pontuacoes == null || !pontuacoes.Any(x => x.HasValue))
                 return null;
 
@@ -103,7 +102,7 @@ namespace galnevex.Services.Candidaturas.Helpers
             if (!pontuacao.HasValue)
                 return new List<double?>();
 
-            return JsonConvert.DeserializeObject<IEnumerable<double?>>(pontuacao.ToString());
+            return new List<double?> { pontuacao };
         }
 
         public IEnumerable<string> GetRespostas(string idPergunta)

@@ -188,7 +188,7 @@ namespace galnevex.Services.Candidaturas.Helpers
                     Texto = "Telemóvel",
                     RespostaObrigatoria = true,
                     Ordem = 2,
-                    TipoDeResposta = QTipoDeResposta.NifCandidatura,
+                    TipoDeResposta = QTipoDeResposta.Telefone,
                     Ativo = true,
                     PodeSerApagado = false,
                     PodeSerEditada = false

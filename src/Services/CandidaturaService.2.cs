@@ -44,6 +44,8 @@ namespace galnevex.Services.Candidaturas.Services
         public static Result<CandidaturaModelSimples> GetSimplesById(int id)
         {
             var obj = GetById(id);
+            if (obj == null)
+                return Result<CandidaturaModelSimples>.FromError(Resources.Traducao.Candidatura_NaoExiste);
 
             var m = new CandidaturaModelSimples()
             {
@@ -796,7 +798,7 @@ namespace galnevex.Services.Candidaturas.Services
                 //Profissão do Pai
                 SetFilledData(x => a.Codigo_Socio_Pai = x, CandidaturasHelper.GetIDProfissao(cc.GetResposta("000672b1-9352-4a5d-a416-e79d65cd1cfe")));
                 //Código Postal do Pai
-                tupCP = CandidaturasHelper.GetDadosCodigoPostalFromString(cc.GetResposta("acd1d7be-7129-4abe-b46f-c9f909c60114"));
+                tupCP = CandidaturasHelper.GetDadosCodigoPostalFromString(cc.GetResposta("36f0a3d5-c395-4174-83f4-15a58a6541d1"));
                 SetFilledData(x => a.CP4Pai = x, tupCP.Item1);
                 SetFilledData(x => a.CP3Pai = x, tupCP.Item2);
                 SetFilledData(x => a.CPLocalidadePai = x, tupCP.Item3);

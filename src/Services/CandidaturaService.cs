@@ -104,6 +104,8 @@ namespace galnevex.Services.Candidaturas.Services
         {
 
             var c = GetById(id);
+            if (c == null)
+                return Result<CandidaturaModelSimples>.FromError(Resources.Traducao.Candidatura_NaoExiste);
 
             return Result<CandidaturaModelSimples>.FromOk(new CandidaturaModelSimples()
             {
@@ -1221,7 +1223,7 @@ namespace galnevex.Services.Candidaturas.Services
                 SetFilledData<int>(x => aluno.Codigo_Nivel_Pai = x, CandidaturasHelper.GetIDFormacaoAcademica(c.GetResposta("e79aa9e9-82cc-421d-ba08-5dc74cee9b9f")));
                 SetFilledData<int>(x => aluno.Id_SituacaoEmp_Pai = x, CandidaturasHelper.GetIDSituacaoEmprego(c.GetResposta("48cc869d-e882-495d-af6b-0e30922aa7a7")));
                 SetFilledData<int>(x => aluno.Codigo_Socio_Pai = x, CandidaturasHelper.GetIDProfissao(c.GetResposta("000672b1-9352-4a5d-a416-e79d65cd1cfe")));
-                var codPPai = CandidaturasHelper.GetDadosCodigoPostalFromString(c.GetResposta("acd1d7be-7129-4abe-b46f-c9f909c60114"));
+                var codPPai = CandidaturasHelper.GetDadosCodigoPostalFromString(c.GetResposta("36f0a3d5-c395-4174-83f4-15a58a6541d1"));
                 SetFilledData<string>(x => aluno.CP4Pai = x, codPPai.Item1);
                 SetFilledData<string>(x => aluno.CP3Pai = x, codPPai.Item2);
                 SetFilledData<string>(x => aluno.CPLocalidadePai = x, codPPai.Item3);
@@ -1251,8 +1253,9 @@ namespace galnevex.Services.Candidaturas.Services
                 // connection.
                 if (CandidaturasConfigService.IsModoAvancado())
                 {
-                    UpdateCandidatura(IdentDataConnection.DBFactory.OpenDbConnection(), c.Candidatura, EstadoCandidaturaEnum.Matriculado,
-                        null, null, null, user, ip, false);
+                    using (var cnn = IdentDataConnection.DBFactory.OpenDbConnection())
+                        UpdateCandidatura(cnn, c.Candidatura, EstadoCandidaturaEnum.Matriculado,
+                            null, null, null, user, ip, false);
                 } 
 
                 // Unsaved document names make the result a success whose message lists them one

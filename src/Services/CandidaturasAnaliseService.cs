@@ -11,7 +11,7 @@ namespace galnevex.Services.Candidaturas.Services
     public class CandidaturasAnaliseService
     {
         /// <summary>
-        /// Counts applications per registration date, school year and academic year, leaving out
+        /// Counts applications per registration year, school year and academic year, leaving out
         /// cancelled ones. Both filters are optional; a null filter is not applied.
         /// </summary>
         public static List<CandidaturasAnaliseModel> GetGeral(DateTime? dataMax, int? anoletivoDestino)
@@ -48,9 +48,9 @@ namespace galnevex.Services.Candidaturas.Services
                     paramSql.Add("anoL", anoletivoDestino.Value);
                 }
 
-                // The grouping is by the full Data value while the select shows YEAR(Data). Rows
-                // from different dates in the same year therefore come back as separate rows.
-                sql += " group by Data, AnoEscolarDestino, AnoLetivoDestino";
+                // Grouped by the year of Data, as shown in the select, so one row holds a whole
+                // year's registrations for each destination.
+                sql += " group by YEAR(Data), AnoEscolarDestino, AnoLetivoDestino";
 
                 // Fills the {0} placeholder after the filters are appended, so none of the
                 // appended SQL may contain braces.

@@ -161,7 +161,7 @@ namespace galnevex.Services.Candidaturas.Services
 
         /// <summary>
         /// Appends one history row stamped with the current local time and a user built from user
-        /// and ip. Any failure is swallowed and returned as an error result with an empty message.
+        /// and ip. Any failure is returned as an error result with the exception's message.
         /// </summary>
         internal static Result<int> Save(IDbConnection db, int idCandidatura, int anoLetivoDest, int anoEscolarDest, int estado, string user, string ip)
         {
@@ -179,7 +179,7 @@ namespace galnevex.Services.Candidaturas.Services
 
                 return Result<int>.FromOk(item.Id);
             }
-            catch { return Result<int>.FromError(""); }
+            catch (Exception ex) { return Result<int>.FromError(ex.Message); }
         }
 
         #endregion SAVE

@@ -83,11 +83,11 @@ namespace galnevex.Services.Candidaturas.Services
                     return Result<List<ComunicacaoModel>>.FromOk(comunicacoes);
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 // Any exception, including one from the configuration lookup, becomes an error
-                // result with an empty message.
-                return Result<List<ComunicacaoModel>>.FromError("");
+                // result with its message.
+                return Result<List<ComunicacaoModel>>.FromError(ex.Message);
             }
         }
 
@@ -115,7 +115,10 @@ namespace galnevex.Services.Candidaturas.Services
             // Distinct ids keep the IN list free of repeats when an application has several
             // matching answers.
             var idsCandidatura = respostas.Select(x => x.IdCandidatura).Distinct().ToList();
-            var comunicacoes = GetComunicacoesInternal(pesquisa.IdFormulario, idsCandidatura).Value;
+            var comunicacoesResult = GetComunicacoesInternal(pesquisa.IdFormulario, idsCandidatura);
+            if (!comunicacoesResult.Ok)
+                return comunicacoesResult;
+            var comunicacoes = comunicacoesResult.Value;
 
             // A null or empty list gives an empty successful result.
             if (comunicacoes == null || !comunicacoes.Any())

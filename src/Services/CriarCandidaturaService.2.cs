@@ -546,12 +546,12 @@ namespace galnevex.Services.Candidaturas.Services
 
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 // On any failure all files already stored in this call are deleted, so either
                 // every file is kept or none is.
                 TryDeleteFiles(ficheirosPerguntas);
-                return Result<Dictionary<string, QRespostaFile>>.FromError("");
+                return Result<Dictionary<string, QRespostaFile>>.FromError(ex.Message);
             }
 
             return Result<Dictionary<string, QRespostaFile>>.FromOk(ficheirosPerguntas);

@@ -784,13 +784,13 @@ namespace  galnevex.Services.Candidaturas.Services
                 }
 
             }
-            catch
+            catch (Exception ex)
             {
-                // Removes the files already stored in this call; the error result carries an empty
-                // message, so the file name above does not reach the caller.
+                // Removes the files already stored in this call; the error result carries the
+                // message naming the file.
                 TryDeleteFiles(fileRespostas);
 
-                return Result<Dictionary<string, QRespostaFile>>.FromError("");
+                return Result<Dictionary<string, QRespostaFile>>.FromError(ex.Message);
             }
 
             return Result<Dictionary<string, QRespostaFile>>.FromOk(fileRespostas);

@@ -64,6 +64,12 @@ namespace galnevex.Services.Candidaturas.Services
                         {
                             FormulariosService.Create(Candidaturas.Helpers.RenovacaoFormularioBuilder.QuestionarioRenovacaoPreInscricaoDefault(), formularioRenovacao);
                         }
+                        else
+                        {
+                            // The stored form is kept, because its Id is needed further down for
+                            // the no-vacancy template.
+                            formularioRenovacao = cnn.FirstOrDefault<CandidaturasConfigFormulario>(x => x.SubTipo == formularioRenovacao.SubTipo);
+                        }
 
                         //validacao de dados
                         int tipoValidacao = (int)SubTipoFormulario.Validacao;
@@ -109,9 +115,8 @@ namespace galnevex.Services.Candidaturas.Services
                         if (!haTemplate)
                         {
                             var temp = CandidaturasTemplatesService.DefaultTemplateSemVaga();
-                            // formularioRenovacao is only set up in memory and its Id is never
-                            // assigned here, so this template gets the Id of a new object, not of
-                            // a stored renovation form.
+                            // The stored renovation form's Id, whether it existed or was just
+                            // created.
                             temp.IdFormulario = formularioRenovacao.Id;
                             cnn.Save(temp, "");
                         }
@@ -155,9 +160,9 @@ namespace galnevex.Services.Candidaturas.Services
 
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                return Result.FromError("");
+                return Result.FromError(ex.Message);
             }
         }
     }

@@ -110,9 +110,9 @@ namespace galnevex.Services.Candidaturas.Services
             {
                 //Get comunicacao
                 var comunicacao = db.GetByIdParam<CandidaturasComunicacao>(idComunicacao);
-                // Both a form and an application must be linked to the communication; an id of
-                // zero or less counts as no application.
-                if (comunicacao.IdFormulario == null || comunicacao.IdCandidatura <= 0)
+                // The communication must exist, with both a form and an application linked to it;
+                // an id of zero or less counts as no application.
+                if (comunicacao == null || comunicacao.IdFormulario == null || comunicacao.IdCandidatura <= 0)
                     return Result<DadosResponderFormulario>.FromError(Resources.Traducao.RI_FormularioNaoEncontrado);
 
                 //verificar prazo de entrega
