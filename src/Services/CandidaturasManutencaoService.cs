@@ -114,9 +114,9 @@ namespace galnevex.Services.Candidaturas.Services
 
                 List<int> estados = new List<int> { (int)EstadoCandidaturaEnum.PreInscrito, (int)EstadoCandidaturaEnum.AguardaPagamento };
 
-                // Joins communications to their applications, keeping rows that have a form,
-                // status value 1 and a send date before the cutoff.
-                var sqlCons = new JoinSqlBuilder<Candidatura, Candidatura>().Join<CandidaturasComunicacao, Candidatura>(x => x.IdCandidatura, z => z.Id).Select<CandidaturasComunicacao>(x => new { x.IdCandidatura, x.IdFormulario, x.DataEnvio }).Where<CandidaturasComunicacao>(x => x.IdFormulario != null && x.Estado == 1 &&  x.DataEnvio < dataMax);
+                // Joins communications to their applications, keeping rows that have a form, are
+                // still awaiting an answer and were sent before the cutoff.
+                var sqlCons = new JoinSqlBuilder<Candidatura, Candidatura>().Join<CandidaturasComunicacao, Candidatura>(x => x.IdCandidatura, z => z.Id).Select<CandidaturasComunicacao>(x => new { x.IdCandidatura, x.IdFormulario, x.DataEnvio }).Where<CandidaturasComunicacao>(x => x.IdFormulario != null && x.Estado == (int)EstadoComunicacao.AguardaResposta &&  x.DataEnvio < dataMax);
 
 
 

@@ -1,11 +1,12 @@
 /*
- * Supports scoring of enrolment applications. It lists the target years of applications in state 1
- * and lists the applications for a year with their school year names. It builds the scored
+ * Supports scoring of enrolment applications. It lists the target years of pre-registered
+ * applications and lists the applications for a year with their school year names. It builds the scored
  * questionnaires and answers of one application, sums the validated answer scores per application,
  * and saves scores per answer. Answer rows store the form link id, not the form definition id, in
  * IdFormulario. GetQuestionarios copies that link id onto each model, and SavePontuacao matches
  * answer rows against it.
  */
+using galnevex.Services.Candidaturas.Enums;
 using galnevex.Services.Candidaturas.Helpers;
 using galnevex.Services.Candidaturas.Models;
 using galnevex.Services.Models;
@@ -30,9 +31,9 @@ namespace galnevex.Services.Candidaturas.Services
         {
             using (var conn = InovarDal.IdentDataConnection.DBFactory.OpenDbConnection())
             {
-                // Only applications in state 1 contribute years, and each year appears once.
+                // Only pre-registered applications contribute years, and each year appears once.
                 var sq = conn.CreateExpression<Candidatura>()
-                                .Where(x => x.Estado == 1)
+                                .Where(x => x.Estado == (int)EstadoCandidaturaEnum.PreInscrito)
                                 .SelectDistinct(x => x.AnoLetivoDestino);
 
                 return Result<List<int>>.FromOk(conn.SqlList<int>(sq.ToSelectStatement()));

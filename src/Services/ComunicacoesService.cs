@@ -6,6 +6,7 @@
  * count, on rows linked to a form. The search first finds applications whose answer to one
  * question contains the given text, then passes their distinct ids into that shared query.
  */
+using galnevex.Services.Candidaturas.Enums;
 using galnevex.Services.Candidaturas.Models;
 using galnevex.Services.Models;
 using galnevex.Services.Responses;
@@ -25,12 +26,12 @@ namespace galnevex.Services.Candidaturas.Services
         {
             using (var _db = DBFactory.OpenDbConnection())
             {
-                // Only forms joined to a communication whose Estado is 1 and whose IdFormulario is
+                // Only forms joined to a communication awaiting an answer and whose IdFormulario is
                 // set are returned, with Titulo mapped to Name and Id to Id.
                 var sql = new JoinSqlBuilder<CandidaturasConfigFormulario, CandidaturasConfigFormulario>()
                     .Select<CandidaturasConfigFormulario>(x => new { Name = x.Titulo, Id = x.Id })
                     .Join<CandidaturasComunicacao, CandidaturasConfigFormulario>(x => x.IdFormulario, z => z.Id)
-                    .Where<CandidaturasComunicacao>(x => x.IdFormulario != null && x.Estado == 1);
+                    .Where<CandidaturasComunicacao>(x => x.IdFormulario != null && x.Estado == (int)EstadoComunicacao.AguardaResposta);
                 return Result<List<NamedItem<int>>>.FromOk(_db.SqlList<NamedItem<int>>(sql.ToSql()));
             }
         }
@@ -40,8 +41,8 @@ namespace galnevex.Services.Candidaturas.Services
 
         internal static Result<List<ComunicacaoModel>> GetComunicacoesInternal(int? idFormulario = null, List<int> idsCandidaturas = null)
         {
-            // Communications with Estado 4 are left out of every result of this method.
-            var estadoIgnorar = 4;
+            // Internal communications are left out of every result of this method.
+            var estadoIgnorar = (int)EstadoComunicacao.Interna;
             try
             {
                 using (var _db = DBFactory.OpenDbConnection())

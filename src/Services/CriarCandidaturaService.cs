@@ -218,9 +218,9 @@ namespace  galnevex.Services.Candidaturas.Services
                                                                 cnd.Estado, "", "");
 
                         dados.IdCandidatura = cnd.Id;
-                        // Type 0 marks the saved form as the pre-inscription form, the same type
+                        // This marks the saved form as the pre-inscription form, the same type
                         // FormularioPreInscricao looks for.
-                        dados.TipoQuestionario = 0;
+                        dados.TipoQuestionario = (int)TipoFormulario.PreInscricao;
 
                         var respSave = SaveFormulario(db, dados);
 
@@ -603,8 +603,8 @@ namespace  galnevex.Services.Candidaturas.Services
         /// <returns></returns>
         private static CandidaturasConfigFormulario FormularioPreInscricao(IDbConnection db)
         {
-            // Type 0 is the pre-inscription form; the first such form found is used.
-            int tipoPreInscricao = 0;
+            // The first pre-inscription form found is used.
+            int tipoPreInscricao = (int)TipoFormulario.PreInscricao;
             return db.FirstOrDefault<CandidaturasConfigFormulario>(x => x.Tipo == tipoPreInscricao);
         }
 

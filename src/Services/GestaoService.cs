@@ -1,10 +1,12 @@
 /*
  * Builds queries over enrolment applications: distinct target school years, applications filtered
- * by target year and state, and applications in state 4 whose state changed within the configured
- * payment period. The year method and the list method share the same excluded states, 4 and 7, and
- * apply them only when ativas is true. Both list methods query through CandidaturaService.GetAll.
+ * by target year and state, and applications awaiting payment whose state changed within the
+ * configured payment period. The year method and the list method share the same excluded states,
+ * awaiting payment and cancelled, and apply them only when ativas is true. Both list methods query
+ * through CandidaturaService.GetAll.
  */
 using ExcelManager;
+using galnevex.Services.Candidaturas.Enums;
 using galnevex.Services.Candidaturas.Helpers;
 using galnevex.Services.Candidaturas.Models;
 using galnevex.Services.Models;
@@ -30,11 +32,11 @@ namespace galnevex.Services.Candidaturas.Services
     {
         /// <summary>
         /// Returns each distinct target school year once. With ativas true, a year that appears
-        /// only on applications in state 4 or 7 is left out.
+        /// only on applications awaiting payment or cancelled is left out.
         /// </summary>
         public static Result<List<int>> GetAnosLetivosDestino(bool ativas = true)
         {
-            var estadosIgnorar = new int[] { 4, 7 };
+            var estadosIgnorar = new int[] { (int)EstadoCandidaturaEnum.AguardaPagamento, (int)EstadoCandidaturaEnum.Anulada };
             using (var conn = InovarDal.IdentDataConnection.DBFactory.OpenDbConnection())
             {
                 var sq = conn.CreateExpression<Candidatura>().SelectDistinct(x => x.AnoLetivoDestino);
@@ -49,7 +51,7 @@ namespace galnevex.Services.Candidaturas.Services
 
         public static Result<List<CandidaturaModel>> GetCandidaturas(int anoLetivoDestino, bool ativas = true)
         {
-            var estadosIgnorar = new int[] { 4, 7 };
+            var estadosIgnorar = new int[] { (int)EstadoCandidaturaEnum.AguardaPagamento, (int)EstadoCandidaturaEnum.Anulada };
 
             if (ativas)
             {
@@ -83,9 +85,9 @@ namespace galnevex.Services.Candidaturas.Services
         {
             var config = CandidaturasConfigService.GetConfig().Value;
 
-            var estado = 4;
+            var estado = (int)EstadoCandidaturaEnum.AguardaPagamento;
             // The cutoff is now minus the configured days. With PrazoDiasPagamento 10, an
-            // application in state 4 whose state changed 9 days ago is kept, and one changed 11
+            // application awaiting payment whose state changed 9 days ago is kept, and one changed 11
             // days ago is excluded.
             var data = DateTime.Now.AddDays(-config.PrazoDiasPagamento);
 
