@@ -148,8 +148,7 @@ namespace galnevex.Services.Candidaturas.Helpers
             try
             {
                 // Any conversion failure yields default(T), such as 0 for an int read from "abc".
-                T val = (T)Convert.ChangeType(strFromdate, typeof(T));
-                return val;
+                return (T)Convert.ChangeType(strFromdate, typeof(T));
             }
             catch
             {

@@ -414,8 +414,7 @@ namespace galnevex.Services.Candidaturas.Services
             if (config == null || string.IsNullOrWhiteSpace(config.Json))
                 return null;
 
-            var obj = config.Json.FromJson<Questionario>();
-            return obj;
+            return config.Json.FromJson<Questionario>();
         }
 
 

@@ -14,8 +14,7 @@ namespace galnevex.Services.Candidaturas.Services.Faturacao
         {
             var client = new Pagamentos();
             // The document bytes are returned exactly as the client gives them, with no checks.
-            byte[] file = client.GetDocumento(idDocumento);
-            return file;
+            return client.GetDocumento(idDocumento);
         }
 
         public Result<ApiFaturarResposta> PreInscricaoFaturar(ApiFaturarDados dados)
